@@ -4,6 +4,7 @@ using Kindlian.Core;
 using Kindlian.Domain;
 using Kindlian.Helpers;
 using Kindlian.Services;
+using Kindlian.Virtual;
 using Newtonsoft.Json;
 using System;
 using System.Collections.Generic;
@@ -73,12 +74,12 @@ namespace Kindlian.Data
 			AddEReader(Prefixes.K2, Names.Kindle_K2, Years.Y2009, ImageNames.Kindle_K2);
 			AddEReader(Prefixes.K2_2, Names.Kindle_Keyboard, Years.Y2009, ImageNames.Kindle_K2);
 			AddEReader(Prefixes.K3, Names.Kindle_DX, Years.Y2009, ImageNames.Kindle_Keyboard);
-			AddEReader(Prefixes.K3_2, Names.Kindle_Touch, Years.Y2010, ImageNames.Kindle_Keyboard);
+			AddEReader(Prefixes.K3_2, Names.Kindle_Touch, Years.Y2011, ImageNames.Kindle_Keyboard);
 			AddEReader(Prefixes.DX, Names.Kindle_ST1_37, Years.Y2010, ImageNames.Kindle_DX);
 			AddEReader(Prefixes.K4, Names.Kindle_ST1_38, Years.Y2010, ImageNames.Kindle_Touch, true);
 			AddEReader(Prefixes.ST1_37, Names.Kindle_ST1_39, Years.Y2010, ImageNames.Kindle_Touch, true);
 			AddEReader(Prefixes.ST1_38, Names.Kindle_ST1_3B, Years.Y2010, ImageNames.Kindle_Touch, true);
-			AddEReader(Prefixes.ST1_39, Names.Kindle_ST1_3E, Years.Y2010, ImageNames.Kindle_ST1_37);
+			AddEReader(Prefixes.ST1_39, Names.Kindle_ST1_3E, Years.Y2009, ImageNames.Kindle_ST1_37);
 			AddEReader(Prefixes.ST1_3B, Names.Kindle_ST1_3F, Years.Y2011, ImageNames.Kindle_ST1_38, true);
 			AddEReader(Prefixes.ST1_3E, Names.Kindle_ST1_40, Years.Y2011, ImageNames.Kindle_ST1_40);
 			AddEReader(Prefixes.ST1_3F, Names.Kindle_ST1_41, Years.Y2011, ImageNames.Kindle_ST1_40);
@@ -88,7 +89,7 @@ namespace Kindlian.Data
 			AddEReader(Prefixes.ST1_43, Names.Kindle_T1_3, Years.Y2012, ImageNames.Kindle_ST1_41, true);
 			AddEReader(Prefixes.T1_3, Names.Kindle_T1_4, Years.Y2012, ImageNames.Kindle_ST1_37);
 			AddEReader(Prefixes.T1_4, Names.Kindle_T1_5, Years.Y2012, ImageNames.Kindle_ST1_37);
-			AddEReader(Prefixes.T1_5, Names.Kindle_T1_5B, Years.Y2012, ImageNames.Kindle_ST1_37);
+			AddEReader(Prefixes.T1_5, Names.Kindle_T1_5B, Years.Y2011, ImageNames.Kindle_ST1_37);
 			AddEReader(Prefixes.T1_5B, Names.Kindle_T1_5C, Years.Y2012, ImageNames.Kindle_ST1_37);
 			AddEReader(Prefixes.T1_5C, "Kindle Basic UK 5th Gen", Years.Y2012, ImageNames.Kindle_ST1_37);
 			AddEReader(Prefixes.T1_5D, Names.Kindle_T1_5E, Years.Y2012, ImageNames.Kindle_ST1_37);
@@ -106,12 +107,12 @@ namespace Kindlian.Data
 			AddEReader(Prefixes.V1_2, Names.Kindle_Paperwhite_4G_Wi, Years.Y2013, ImageNames.Kindle_ST1_37);
 			AddEReader(Prefixes.KO_1, Names.Kindle_Paperwhite_4, Years.Y2013, ImageNames.Kindle_ST1_37);
 			AddEReader(Prefixes.KO_2, Names.Kindle_Paperwhite_4, Years.Y2013, ImageNames.Kindle_ST1_37);
-			AddEReader(Prefixes.KO_3, Names.Kindle_Voyage, Years.Y2013, ImageNames.Kindle_ST1_37);
-			AddEReader(Prefixes.KS_1, Names.Kindle_Voyage, Years.Y2013, ImageNames.Kindle_ST1_37);
+			AddEReader(Prefixes.KO_3, Names.Kindle_Voyage, Years.Y2018, ImageNames.Kindle_ST1_37);
+			AddEReader(Prefixes.KS_1, Names.Kindle_Voyage, Years.Y2018, ImageNames.Kindle_ST1_37);
 			AddEReader(Prefixes.KS_2, Names.Kindle_Voyage_2, Years.Y2013, ImageNames.Kindle_ST1_37);
 			AddEReader(Prefixes.Fire_1, Names.Kindle_Voyage_2, Years.Y2013, ImageNames.Kindle_ST1_37);
-			AddEReader(Prefixes.Fire_2, Names.Kindle_Oasis, Years.Y2013, ImageNames.Kindle_ST1_37);
-			AddEReader(Prefixes.Fire_3, Names.Kindle_Oasis, Years.Y2013, ImageNames.Kindle_ST1_37);
+			AddEReader(Prefixes.Fire_2, Names.Kindle_Oasis, Years.Y2017, ImageNames.Kindle_ST1_37);
+			AddEReader(Prefixes.Fire_3, Names.Kindle_Oasis, Years.Y2017, ImageNames.Kindle_ST1_37);
 			AddEReader(Prefixes.Fire_8B, Names.Kindle_Oasis_3, Years.Y2013, ImageNames.Kindle_ST1_37);
 			AddEReader(Prefixes.Fire_4, Names.Kindle_Oasis_3, Years.Y2013, ImageNames.Kindle_ST1_37);
 			AddEReader(Prefixes.Fire_9, Names.Kindle_Fire, Years.Y2013, ImageNames.Kindle_ST1_37);
@@ -138,8 +139,8 @@ namespace Kindlian.Data
 			AddEReader(Prefixes.Model_68, Names.Kindle_Fire_HD_10_7P, Years.Y2015, ImageNames.Kindle_2019);
 			AddEReader(Prefixes.Model_69, Names.Kindle_Fire_HD_HDX_2018, Years.Y2016, ImageNames.Kindle_2019);
 			AddEReader(Prefixes.Model_70, Names.Kindle_Fire_HD_HDX_2018, Years.Y2016, ImageNames.Kindle_2019);
-			AddEReader(Prefixes.Model_71, Names.Kindle_Fire_HD_HDX_2019, Years.Y2016, ImageNames.Kindle_2019);
-			AddEReader(Prefixes.Model_72, Names.Model_72, Years.Y2016, ImageNames.Kindle_2019);
+			AddEReader(Prefixes.Model_71, Names.Kindle_Fire_HD_HDX_2019, Years.Y2015, ImageNames.Kindle_2019);
+			AddEReader(Prefixes.Model_72, Names.Model_72, Years.Y2015, ImageNames.Kindle_2019);
 			AddEReader(Prefixes.Model_73, Names.Model_73, Years.Y2017, ImageNames.Kindle_Paperwhite);
 			AddEReader(Prefixes.Model_74, Names.Model_74, Years.Y2017, ImageNames.Kindle_Paperwhite);
 			AddEReader(Prefixes.Model_75, Names.Model_75, Years.Y2017, ImageNames.Kindle_Paperwhite);
@@ -154,7 +155,7 @@ namespace Kindlian.Data
 			AddEReader(Prefixes.Model_84, Names.Model_84, Years.Y2016, ImageNames.Kindle_Voyage);
 			AddEReader(Prefixes.Model_85, Names.Model_85, Years.Y2016, ImageNames.Kindle_Voyage);
 			AddEReader(Prefixes.Model_86, Names.Model_86, Years.Y2016, ImageNames.Kindle_Voyage);
-			AddEReader(Prefixes.Model_87, Names.Model_87, Years.Y2016, ImageNames.Kindle_Voyage);
+			AddEReader(Prefixes.Model_87, Names.Model_87, Years.Y2015, ImageNames.Kindle_Voyage);
 			AddEReader(Prefixes.Model_88, Names.Model_88, Years.Y2016, ImageNames.Kindle_Oasis);
 			AddEReader(Prefixes.Model_89, Names.Model_89, Years.Y2016, ImageNames.Kindle_Oasis);
 			AddEReader(Prefixes.Model_90, Names.Model_90, Years.Y2019, ImageNames.Kindle_Voyage);
@@ -167,21 +168,21 @@ namespace Kindlian.Data
 			AddEReader(Prefixes.Model_97, Names.Model_97, Years.Y2018, ImageNames.Kindle_Oasis_2);
 			AddEReader(Prefixes.Model_98, Names.Model_98, Years.Y2018, ImageNames.Kindle_Oasis_2);
 			AddEReader(Prefixes.Model_99, Names.Model_99, Years.Y2018, ImageNames.Kindle_Oasis_2);
-			AddEReader(Prefixes.Model_100, Names.Model_100, Years.Y2007, ImageNames.Kindle_Oasis_Chrome);
-			AddEReader(Prefixes.Model_101, Names.Model_101, Years.Y2007, ImageNames.Kindle_Oasis_Chrome);
-			AddEReader(Prefixes.Model_102, Names.Model_102, Years.Y2007, ImageNames.Kindle_Fire);
-			AddEReader(Prefixes.Model_103, Names.Model_103, Years.Y2007, ImageNames.Kindle_Fire);
-			AddEReader(Prefixes.Model_104, Names.Model_104, Years.Y2007, ImageNames.Kindle_Fire_HD_7);
-			AddEReader(Prefixes.Model_105, Names.Model_105, Years.Y2007, ImageNames.Kindle_Fire_HD_7);
-			AddEReader(Prefixes.Model_106, Names.Model_106, Years.Y2007, ImageNames.Kindle_Fire_HD_7);
-			AddEReader(Prefixes.Model_107, Names.Model_107, Years.Y2007, ImageNames.Kindle_Fire_HD_7);
+			AddEReader(Prefixes.Model_100, Names.Model_100, Years.Y2017, ImageNames.Kindle_Oasis_Chrome);
+			AddEReader(Prefixes.Model_101, Names.Model_101, Years.Y2017, ImageNames.Kindle_Oasis_Chrome);
+			AddEReader(Prefixes.Model_102, Names.Model_102, Years.Y2017, ImageNames.Kindle_Fire);
+			AddEReader(Prefixes.Model_103, Names.Model_103, Years.Y2017, ImageNames.Kindle_Fire);
+			AddEReader(Prefixes.Model_104, Names.Model_104, Years.Y2017, ImageNames.Kindle_Fire_HD_7);
+			AddEReader(Prefixes.Model_105, Names.Model_105, Years.Y2017, ImageNames.Kindle_Fire_HD_7);
+			AddEReader(Prefixes.Model_106, Names.Model_106, Years.Y2018, ImageNames.Kindle_Fire_HD_7);
+			AddEReader(Prefixes.Model_107, Names.Model_107, Years.Y2018, ImageNames.Kindle_Fire_HD_7);
 			AddEReader(Prefixes.Model_108, Names.Model_108, Years.Y2013, ImageNames.Kindle_Fire_HD_8);
-			AddEReader(Prefixes.Model_109, Names.Model_109, Years.Y2013, ImageNames.Kindle_Fire_HD_8);
+			AddEReader(Prefixes.Model_109, Names.Model_109, Years.Y2015, ImageNames.Kindle_Fire_HD_8);
 			AddEReader(Prefixes.Model_110, Names.Model_110, Years.Y2013, ImageNames.Kindle_Fire_HD_8_2);
 			AddEReader(Prefixes.Model_111, Names.Model_111, Years.Y2014, ImageNames.Model_111);
 			AddEReader(Prefixes.Model_112, Names.Model_112, Years.Y2015, ImageNames.Model_112);
-			AddEReader(Prefixes.Model_113, Names.Model_112, Years.Y2016, ImageNames.Model_112);
-			AddEReader(Prefixes.Model_114, Names.Model_114, Years.Y2019, ImageNames.Model_112);
+			AddEReader(Prefixes.Model_113, Names.Model_112, Years.Y2015, ImageNames.Model_112);
+			AddEReader(Prefixes.Model_114, Names.Model_114, Years.Y2018, ImageNames.Model_112);
 			AddEReader(Prefixes.Model_115, Names.Model_115, Years.Y2019, ImageNames.Model_115);
 
 			// Save runs on every Load, even when nothing new was seeded, and so also publishes the
@@ -518,10 +519,10 @@ namespace Kindlian.Data
 		[MethodImpl(MethodImplOptions.NoInlining)]
 		public Book FindBookOnDeviceByPath(Device device, SchwabenCode.QuickIO.QuickIOFileInfo file)
 		{
-			// The path is stored relative to the drive root: "E:\documents\a.mobi" on root "E:\"
+			// The path is stored relative to the device's Letter: "E:\documents\a.mobi" on "E:"
 			// becomes "documents\a.mobi". AddBookToDevice builds the same form, so lookups by path
 			// match.
-			var releativePath = file.FullName.TrimStart(file.RootFullName.ToCharArray());
+			var releativePath = GetDeviceRelativePath(device, file);
 			var deviceBook = device.DeviceBooks.SingleOrDefault(b => string.Compare(b.FilePath, releativePath, StringComparison.InvariantCultureIgnoreCase) == 0);
 			return deviceBook?.Book;
 		}
@@ -557,7 +558,7 @@ namespace Kindlian.Data
 			{
 				return new Tuple<bool, string>(false, string.Empty);
 			}
-			var combinePath = SchwabenCode.QuickIO.QuickIOPath.Combine(device.Letter + ":", path);
+			var combinePath = SchwabenCode.QuickIO.QuickIOPath.Combine(device.Letter + Path.DirectorySeparatorChar, path);
 			if (SchwabenCode.QuickIO.QuickIOPath.Exists(combinePath))
 			{
 				return new Tuple<bool, string>(true, combinePath);
@@ -585,15 +586,18 @@ namespace Kindlian.Data
 			if (deviceBook == null)
 			{
 				var file = new SchwabenCode.QuickIO.QuickIOFileInfo(sourcePath);
-				// The hash is computed from the relative path, so both must be stored in the same
-				// form.
-				var releativePath = file.FullName.TrimStart(file.RootFullName.ToCharArray());
+				// ComputeHash takes the path below the documents folder, starting with a separator:
+				// "documents\Sub\a.mobi" is hashed as "/mnt/us/documents/Sub/a.mobi".
+				var releativePath = GetDeviceRelativePath(device, file);
+				var documents = AppStrings.DefaultBookDirectory;
 				deviceBook = new DeviceBook
 				{
 					Book = book,
 					Device = device,
 					FilePath = releativePath,
-					KindleHashValue = ScanService.ComputeHash(releativePath)
+					KindleHashValue = ScanService.ComputeHash(releativePath.StartsWith(documents + Path.DirectorySeparatorChar, StringComparison.OrdinalIgnoreCase)
+						? releativePath.Substring(documents.Length)
+						: Path.DirectorySeparatorChar + releativePath)
 				};
 
 				device.DeviceBooks.Add(deviceBook);
@@ -617,6 +621,18 @@ namespace Kindlian.Data
 		}
 
 		#endregion
+
+		/// <summary>
+		/// The file's path below the device's Letter (its drive root on Windows), without a
+		/// leading separator.
+		/// </summary>
+		[MethodImpl(MethodImplOptions.NoInlining)]
+		private static string GetDeviceRelativePath(Device device, SchwabenCode.QuickIO.QuickIOFileInfo file)
+		{
+			var root = device.Letter.TrimEnd('\\', '/');
+			var path = file.FullName.StartsWith(root, StringComparison.OrdinalIgnoreCase) ? file.FullName.Substring(root.Length) : file.FullName;
+			return path.TrimStart('\\', '/');
+		}
 
 		#region RemoveBookFromDevice
 

@@ -1,4 +1,3 @@
-using AlfaReader.Reader.Helpers;
 using Caliburn.Micro;
 using Kindlian.ViewModels;
 using System;

@@ -11,7 +11,7 @@ using SchwabenCode.QuickIO;
 
 namespace Kindlian.Helpers
 {
-    public class IOHelper
+    public static class IOHelper
     {
         [MethodImpl(MethodImplOptions.NoInlining)]
         public static string[] OpenFileDialog()
@@ -31,6 +31,10 @@ namespace Kindlian.Helpers
 
         }
 
+        public const string TxtExtension = ".txt";
+
+        public const string PdfExtension = ".pdf";
+
         public static readonly List<string>
             OtherFileExtensions = new List<string> { ".pdf", ".epub", ".doc" };
 
@@ -46,12 +50,12 @@ namespace Kindlian.Helpers
             KindlleFileExtensions = MobiFileExtensions.Concat(OtherFileExtensions).ToList();
 
         /// <summary>
-        /// The patterns are joined with semicolons, e.g. ".mobi;.prc;...;.doc", and paired with a
+        /// The patterns are joined with semicolons, e.g. "*.mobi;*.prc;...;*.doc", and paired with a
         /// caption as the dialog expects.
         /// </summary>
         public static readonly string
             KindleFileFilter =
-                "Файлы книг|" + KindlleFileExtensions.Aggregate((prev, current) => prev + ";" + current)
+                "Файлы книг|" + KindlleFileExtensions.Select(e => "*" + e).Aggregate((prev, current) => prev + ";" + current)
                     .Replace("____", "*") + "|Все файлы|*.*";
 
         public static readonly string
@@ -59,7 +63,7 @@ namespace Kindlian.Helpers
                 "Картинки (*.bmp, *.gif, *.jpg, *.png, *.tif)|*.bmp;*.gif;*.ico;*.jpg;*.jpeg;*.png;*.tif;*.tiff|Все файлы|*.*";
 
         [MethodImpl(MethodImplOptions.NoInlining)]
-        public static List<string> GetFilesFromDropData(object args)
+        public static List<string> GetFilesFromDropData(this object args)
         {
             if (args == null)
             {
@@ -141,7 +145,7 @@ namespace Kindlian.Helpers
                 {
                     // Any failure, such as a bad URI or a missing resource, ends in null rather
                     // than an exception.
-                    Application.GetResourceStream(new Uri(path, UriKind.Absolute)).Stream.CopyTo(stream);
+                    GetResourceStream(path).CopyTo(stream);
                     return stream.ToArray();
                 }
             }
@@ -150,6 +154,15 @@ namespace Kindlian.Helpers
                 //ignored
             }
             return null;
+        }
+        /// <summary>
+        /// Kept apart from GetImageFromResources so that where WPF is missing (Mono) the failure
+        /// to load it is caught there too.
+        /// </summary>
+        [MethodImpl(MethodImplOptions.NoInlining)]
+        private static Stream GetResourceStream(string path)
+        {
+            return Application.GetResourceStream(new Uri(path, UriKind.Absolute)).Stream;
         }
         #region Directories
 

@@ -5,7 +5,6 @@ using Kindlian.Domain;
 using Kindlian.Helpers;
 using Kindlian.USB;
 using MahApps.Metro.Controls.Dialogs;
-using Kindlian.OPDS;
 using Newtonsoft.Json;
 using Newtonsoft.Json.Linq;
 using SchwabenCode.QuickIO;
@@ -172,7 +171,7 @@ namespace Kindlian.Services
                 .EnumerateFiles("*", IOHelper.SearchOption, QuickIOEnumerateOptions.SuppressAllExceptions)
                 .Where(f => f.FullName != null && Path.GetExtension(f.FullName).ToLower() == filter.ToLower());
 
-                return new Tuple<int, ulong>(fileInfoCollection.Count(), fileInfoCollection.Sum(f => f.Length));
+                return new Tuple<int, ulong>(fileInfoCollection.Count(), fileInfoCollection.Aggregate(0UL, (sum, f) => sum + f.Length));
             }
             catch (Exception ex)
             {

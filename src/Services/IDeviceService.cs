@@ -1,4 +1,3 @@
-using AlfaNetSoft.Lib.Common;
 using SchwabenCode.QuickIO;
 using Kindlian.Domain;
 using Kindlian.Helpers;

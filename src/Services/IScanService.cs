@@ -1,4 +1,3 @@
-using AlfaNetSoft.Lib.Common;
 using Kindlian.Controllers;
 using Kindlian.Data;
 using Kindlian.Domain;

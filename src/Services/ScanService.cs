@@ -8,15 +8,12 @@ using AlfaReader.Core;
 using AlfaReader.ReaderService.Models;
 using Caliburn.Micro;
 using Kindlian.Core;
-using Kindlian.DataLayer;
-using Kindlian.DataLayer.Repositories;
 using Kindlian.Domain;
 using Kindlian.Helpers;
 
 using SchwabenCode.QuickIO;
 using SchwabenCode.QuickIO.Transfer;
 using SchwabenCode.QuickIO.Transfer.Events;
-using SearchOption = SchwabenCode.QuickIO.SearchOption;
 
 namespace Kindlian.Services
 {
@@ -191,7 +188,7 @@ namespace Kindlian.Services
             // The message is sent through the WPF dispatcher so that subscribers run on the UI
             // thread. One message carrying the target path is sent for each finished file.
             Application.Current.Dispatcher.BeginInvoke(new Action(() =>
-                Caliburn.Micro.EventAggregatorExtensions.PublishOnUIThread(IoC.Get<IEventAggregator>(), new ScanMessage(Messages.Scan, e.JobEventArgs.TargetPath))));
+                Caliburn.Micro.EventAggregatorExtensions.PublishOnUIThread(IoC.Get<IEventAggregator>(), new ScanMessage(Messages.Scan, e.TargetPath))));
         }
 
         private static void OnFileCopyProgress(object sender, QuickIOTransferFileCopyProgressEventArgs e)

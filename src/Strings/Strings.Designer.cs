@@ -870,5 +870,209 @@ namespace Kindlian.Strings {
                 return ResourceManager.GetString("WrongKey", resourceCulture);
             }
         }
+        
+        public static string UseOnEveryDevice {
+            get {
+                return ResourceManager.GetString("UseOnEveryDevice", resourceCulture);
+            }
+        }
+        
+        public static string Magpie_AppName {
+            get {
+                return ResourceManager.GetString("Magpie_AppName", resourceCulture);
+            }
+        }
+        
+        public static string English {
+            get {
+                return ResourceManager.GetString("English", resourceCulture);
+            }
+        }
+        
+        public static string EN {
+            get {
+                return ResourceManager.GetString("EN", resourceCulture);
+            }
+        }
+        
+        public static string Albanian {
+            get {
+                return ResourceManager.GetString("Albanian", resourceCulture);
+            }
+        }
+        
+        public static string AL {
+            get {
+                return ResourceManager.GetString("AL", resourceCulture);
+            }
+        }
+        
+        public static string German {
+            get {
+                return ResourceManager.GetString("German", resourceCulture);
+            }
+        }
+        
+        public static string GED {
+            get {
+                return ResourceManager.GetString("GED", resourceCulture);
+            }
+        }
+        
+        public static string French {
+            get {
+                return ResourceManager.GetString("French", resourceCulture);
+            }
+        }
+        
+        public static string FR {
+            get {
+                return ResourceManager.GetString("FR", resourceCulture);
+            }
+        }
+        
+        public static string Turkish {
+            get {
+                return ResourceManager.GetString("Turkish", resourceCulture);
+            }
+        }
+        
+        public static string TR {
+            get {
+                return ResourceManager.GetString("TR", resourceCulture);
+            }
+        }
+        
+        public static string Spanish {
+            get {
+                return ResourceManager.GetString("Spanish", resourceCulture);
+            }
+        }
+        
+        public static string ES {
+            get {
+                return ResourceManager.GetString("ES", resourceCulture);
+            }
+        }
+        
+        public static string Italian {
+            get {
+                return ResourceManager.GetString("Italian", resourceCulture);
+            }
+        }
+        
+        public static string IT {
+            get {
+                return ResourceManager.GetString("IT", resourceCulture);
+            }
+        }
+        
+        public static string Swedish {
+            get {
+                return ResourceManager.GetString("Swedish", resourceCulture);
+            }
+        }
+        
+        public static string SV {
+            get {
+                return ResourceManager.GetString("SV", resourceCulture);
+            }
+        }
+        
+        public static string Dutch {
+            get {
+                return ResourceManager.GetString("Dutch", resourceCulture);
+            }
+        }
+        
+        public static string Nld {
+            get {
+                return ResourceManager.GetString("Nld", resourceCulture);
+            }
+        }
+        
+        public static string Portugus {
+            get {
+                return ResourceManager.GetString("Portugus", resourceCulture);
+            }
+        }
+        
+        public static string Ptg {
+            get {
+                return ResourceManager.GetString("Ptg", resourceCulture);
+            }
+        }
+        
+        public static string ChineseRed {
+            get {
+                return ResourceManager.GetString("ChineseRed", resourceCulture);
+            }
+        }
+        
+        public static string TW {
+            get {
+                return ResourceManager.GetString("TW", resourceCulture);
+            }
+        }
+        
+        public static string ChineseTra {
+            get {
+                return ResourceManager.GetString("ChineseTra", resourceCulture);
+            }
+        }
+        
+        public static string ZHO {
+            get {
+                return ResourceManager.GetString("ZHO", resourceCulture);
+            }
+        }
+        
+        public static string MouseDoubleClickReadContinue {
+            get {
+                return ResourceManager.GetString("MouseDoubleClickReadContinue", resourceCulture);
+            }
+        }
+        
+        public static string MouseDoubleClickReadFromStart {
+            get {
+                return ResourceManager.GetString("MouseDoubleClickReadFromStart", resourceCulture);
+            }
+        }
+        
+        public static string cover {
+            get {
+                return ResourceManager.GetString("cover", resourceCulture);
+            }
+        }
+        
+        public static string list {
+            get {
+                return ResourceManager.GetString("list", resourceCulture);
+            }
+        }
+        
+        public static string epub {
+            get {
+                return ResourceManager.GetString("epub", resourceCulture);
+            }
+        }
+        
+        public static string txt {
+            get {
+                return ResourceManager.GetString("txt", resourceCulture);
+            }
+        }
+        
+        public static string html {
+            get {
+                return ResourceManager.GetString("html", resourceCulture);
+            }
+        }
+        
+        public static string IsShowBooksDetails {
+            get {
+                return ResourceManager.GetString("IsShowBooksDetails", resourceCulture);
+            }
+        }
     }
 }

@@ -183,10 +183,10 @@ namespace Kindlian.ViewModels
         {
             get
             {
-                // Matching is case-sensitive, so "EPUB" or ".epub" falls through to the default
-                // brush. Type has no setter here, so no change notification is ever raised for
+                // Type is upper case ("EPUB"), so it is lower-cased before matching. Type has no
+                // setter here, so no change notification is ever raised for
                 // this brush.
-                switch (Type)
+                switch (Type?.ToLower())
                 {
                     case "docx":
                         return Application.Current.TryFindResource("MahApps.Brushes.Button.Flat.Foreground") as SolidColorBrush;

@@ -1,4 +1,3 @@
-using AlfaNetSoft.Common;
 using AlfaReader.OPDS.Core;
 using Caliburn.Micro;
 using GongSolutions.Wpf.DragDrop;
@@ -28,6 +27,8 @@ using System.Windows.Input;
 
 namespace Kindlian.ViewModels
 {
+    using Strings = Kindlian.Strings.Strings;
+
     public class BooksViewModel : Screen, IHandle<CollectionMessage>, IHandle<Messages>, IHandle<AlfaReader.OPDS.Core.FileMessage>, IDropTarget, IHandle<BookViewModelMessage>, IHandle<FilesMessage>
     {
         #region Members

@@ -110,7 +110,7 @@ namespace Kindlian.ViewModels
                         CustomResourceDictionary =
                                 new ResourceDictionary
                                 {
-                                    Source = new Uri("..\\Resources\\Localization\\ru-RU.xaml")
+                                    Source = new Uri("../Resources/Localization/ru-RU.xaml", UriKind.Relative)
                                 }
                     });
             // Only the affirmative button removes the collection. Any other result leaves it in
@@ -152,7 +152,7 @@ namespace Kindlian.ViewModels
                             CustomResourceDictionary =
                                     new ResourceDictionary
                                     {
-                                        Source = new Uri("..\\Resources\\Localization\\ru-RU.xaml")
+                                        Source = new Uri("../Resources/Localization/ru-RU.xaml", UriKind.Relative)
                                     }
                         };
                         DialogManager.ShowMessageAsync(window, Strings.Strings.CollectionExists, 

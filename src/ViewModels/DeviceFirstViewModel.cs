@@ -8,7 +8,7 @@ using System.Threading.Tasks;
 using System.Windows.Data;
 using Caliburn.Micro;
 using AlfaReader.Core;
-using AlfaReader.Core.Common;
+using Kindlian.Core;
 using Kindlian.Data;
 using Kindlian.Domain;
 using Kindlian.Helpers;

@@ -12,7 +12,6 @@ using Kindlian.Utilities;
 using Kindlian.Core;
 using Kindlian.Data;
 using Kindlian.Services;
-using Kindlian.Stores;
 using Kindlian.Views;
 
 namespace Kindlian.ViewModels

@@ -12,7 +12,6 @@ using GongSolutions.Wpf.DragDrop.Utilities;
 using Kindlian.Core;
 using Kindlian.Data;
 using Kindlian.Domain;
-using Kindlian.Enums;
 using Kindlian.Helpers;
 using Kindlian.Services;
 using Kindlian.Strings;

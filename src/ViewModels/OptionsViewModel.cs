@@ -1,6 +1,4 @@
 using AlfaNetSoft.Common;
-using AlfaReader.Reader;
-using AlfaReader.Reader.Helpers;
 using Caliburn.Micro;
 using Kindlian.Core;
 using Kindlian.Helpers;
@@ -83,7 +81,7 @@ namespace Kindlian.ViewModels
       };
 
       // The order matters. A position in this array is the value stored as
-      // SelectedDoubleClickIndex: 0 continues reading, 1 reads from the start.
+      // SelectedDoubleClickIndex: 0 opens the book for reading, 1 opens the book editor.
       doubleClickEvents = new[]
       {
         Strings.Strings.MouseDoubleClickReadContinue,

@@ -1,0 +1,280 @@
+using System;
+using System.Collections.Generic;
+using System.Diagnostics;
+using System.IO;
+using System.Linq;
+using System.Management;
+using System.Text.RegularExpressions;
+using System.Threading;
+
+namespace Kindlian.USB
+{
+    /// <summary>
+    /// Lists the removable USB disks and reports disks plugged in or removed, found by polling
+    /// every two seconds once the first StateChanged handler subscribes.
+    /// </summary>
+    public class UsbManager
+    {
+        const int PollInterval = 2000;
+
+        readonly object pollLock = new object();
+        readonly object eventLock = new object();
+        Dictionary<string, UsbDisk> known;
+        UsbStateChangedEventHandler stateChanged;
+        Timer timer;
+        readonly SynchronizationContext context;
+
+        public UsbManager()
+        {
+            // The disks present now are the baseline; later changes are reported as events.
+            known = ToDictionary(TryReadDisks() ?? new List<UsbDisk>());
+            context = SynchronizationContext.Current;
+        }
+
+        /// <summary>
+        /// Raised one event at a time, on the thread that created the manager when it has a
+        /// synchronization context (the UI thread), else on a timer thread. A removed disk is the one seen before,
+        /// so its Name is its letter (mount point path on Linux).
+        /// </summary>
+        public event UsbStateChangedEventHandler StateChanged
+        {
+            add
+            {
+                lock (eventLock)
+                {
+                    stateChanged += value;
+                    if (timer == null)
+                        timer = new Timer(Poll, null, PollInterval, PollInterval);
+                }
+            }
+            remove
+            {
+                lock (eventLock)
+                {
+                    stateChanged -= value;
+                    if (stateChanged == null && timer != null)
+                    {
+                        timer.Dispose();
+                        timer = null;
+                    }
+                }
+            }
+        }
+
+        public UsbDiskCollection GetAvailableDisks()
+        {
+            var disks = new UsbDiskCollection();
+            foreach (var disk in TryReadDisks() ?? new List<UsbDisk>())
+                disks.Add(disk);
+            return disks;
+        }
+
+        void Poll(object state)
+        {
+            // Non-reentrant: a tick that comes while the previous one still runs is skipped.
+            if (!Monitor.TryEnter(pollLock))
+                return;
+            try
+            {
+                var disks = TryReadDisks();
+                if (disks == null)
+                    return;
+                var current = ToDictionary(disks);
+                var changes = known.Where(p => !current.ContainsKey(p.Key))
+                    .Select(p => new UsbStateChangedEventArgs(UsbStateChange.Removed, p.Value))
+                    .Concat(current.Where(p => !known.ContainsKey(p.Key))
+                        .Select(p => new UsbStateChangedEventArgs(UsbStateChange.Added, p.Value)))
+                    .ToList();
+                known = current;
+                foreach (var change in changes)
+                {
+                    try
+                    {
+                        if (context != null)
+                            context.Send(_ => stateChanged?.Invoke(change), null);
+                        else
+                            stateChanged?.Invoke(change);
+                    }
+                    catch (Exception e)
+                    {
+                        // An exception escaping a timer thread would end the process.
+                        Trace.WriteLine("UsbManager: StateChanged handler failed: " + e);
+                    }
+                }
+            }
+            finally
+            {
+                Monitor.Exit(pollLock);
+            }
+        }
+
+        static Dictionary<string, UsbDisk> ToDictionary(List<UsbDisk> disks)
+        {
+            var result = new Dictionary<string, UsbDisk>(StringComparer.OrdinalIgnoreCase);
+            foreach (var disk in disks)
+                result[disk.Letter] = disk;
+            return result;
+        }
+
+        /// <summary>Returns null when the disks could not be read.</summary>
+        static List<UsbDisk> TryReadDisks()
+        {
+            try
+            {
+                return Environment.OSVersion.Platform == PlatformID.Win32NT ? ReadWmiDisks() : ReadMountedDisks();
+            }
+            catch (Exception e)
+            {
+                Trace.WriteLine("UsbManager: reading disks failed: " + e.Message);
+                return null;
+            }
+        }
+
+        static List<UsbDisk> ReadWmiDisks()
+        {
+            var disks = new List<UsbDisk>();
+            using (var drives = new ManagementObjectSearcher("SELECT * FROM Win32_DiskDrive WHERE InterfaceType='USB'"))
+            {
+                foreach (ManagementObject drive in drives.Get())
+                {
+                    var model = (drive["Model"] as string ?? string.Empty).Trim();
+                    var serial = SerialFromPnpId(drive["PNPDeviceID"] as string);
+                    if (serial.Length == 0)
+                        serial = (drive["SerialNumber"] as string ?? string.Empty).Trim();
+
+                    var driveId = ((string)drive["DeviceID"]).Replace("\\", "\\\\");
+                    foreach (var partition in Associators($"Win32_DiskDrive.DeviceID='{driveId}'", "Win32_DiskDriveToDiskPartition"))
+                    {
+                        foreach (var logical in Associators($"Win32_DiskPartition.DeviceID='{partition["DeviceID"]}'", "Win32_LogicalDiskToPartition"))
+                        {
+                            var letter = (string)logical["DeviceID"];
+                            disks.Add(new UsbDisk
+                            {
+                                Name = letter,
+                                Letter = letter,
+                                Volume = logical["VolumeName"] as string ?? string.Empty,
+                                Model = model,
+                                Serial = serial,
+                                Size = Convert.ToUInt64(logical["Size"] ?? 0UL),
+                                FreeSpace = Convert.ToUInt64(logical["FreeSpace"] ?? 0UL),
+                            });
+                        }
+                    }
+                }
+            }
+            return disks;
+        }
+
+        static List<ManagementObject> Associators(string objectPath, string assocClass)
+        {
+            using (var searcher = new ManagementObjectSearcher($"ASSOCIATORS OF {{{objectPath}}} WHERE AssocClass = {assocClass}"))
+                return searcher.Get().Cast<ManagementObject>().ToList();
+        }
+
+        /// <summary>
+        /// "USBSTOR\DISK&amp;VEN_KINDLE&amp;...\B024XXXXXXXX&amp;0" -> "B024XXXXXXXX". Ids Windows made up
+        /// for disks without a serial ("7&amp;2a9e3c4f&amp;0") give "".
+        /// </summary>
+        static string SerialFromPnpId(string pnpId)
+        {
+            if (string.IsNullOrEmpty(pnpId))
+                return string.Empty;
+            var last = pnpId.Substring(pnpId.LastIndexOf('\\') + 1);
+            var amp = last.IndexOf('&');
+            if (amp < 0)
+                return last;
+            return amp == last.LastIndexOf('&') ? last.Substring(0, amp) : string.Empty;
+        }
+
+        /// <summary>
+        /// Mono/Linux: mounted drives that report Removable or live under /media or /run/media.
+        /// Model and serial come from the udev database when it is there.
+        /// </summary>
+        static List<UsbDisk> ReadMountedDisks()
+        {
+            var disks = new List<UsbDisk>();
+            var devices = ReadMountDevices();
+            foreach (var drive in DriveInfo.GetDrives())
+            {
+                try
+                {
+                    var root = drive.RootDirectory.FullName;
+                    var path = root.Length > 1 ? root.TrimEnd(Path.DirectorySeparatorChar) : root;
+                    var removable = drive.DriveType == DriveType.Removable
+                        || path.StartsWith("/media/", StringComparison.Ordinal)
+                        || path.StartsWith("/run/media/", StringComparison.Ordinal);
+                    if (!removable || !drive.IsReady)
+                        continue;
+
+                    devices.TryGetValue(path, out var device);
+                    var udev = ReadUdev(device);
+                    udev.TryGetValue("ID_VENDOR", out var vendor);
+                    udev.TryGetValue("ID_MODEL", out var model);
+                    udev.TryGetValue("ID_SERIAL_SHORT", out var serial);
+                    var label = drive.VolumeLabel;
+                    disks.Add(new UsbDisk
+                    {
+                        Name = path,
+                        Letter = path,
+                        Volume = string.IsNullOrEmpty(label) || label.IndexOf('/') >= 0 ? Path.GetFileName(path) : label,
+                        Model = $"{vendor} {model}".Replace('_', ' ').Trim(),
+                        Serial = serial ?? string.Empty,
+                        Size = (ulong)drive.TotalSize,
+                        FreeSpace = (ulong)drive.AvailableFreeSpace,
+                    });
+                }
+                catch (Exception)
+                {
+                    // A drive that vanished or cannot be read is left out.
+                }
+            }
+            return disks;
+        }
+
+        /// <summary>Mount point -> device ("/media/user/Kindle" -> "/dev/sdb1") from /proc/mounts.</summary>
+        static Dictionary<string, string> ReadMountDevices()
+        {
+            var result = new Dictionary<string, string>();
+            try
+            {
+                foreach (var line in File.ReadAllLines("/proc/mounts"))
+                {
+                    var fields = line.Split(' ');
+                    if (fields.Length > 1)
+                        result[Unescape(fields[1])] = Unescape(fields[0]);
+                }
+            }
+            catch (Exception)
+            {
+            }
+            return result;
+        }
+
+        static string Unescape(string field)
+        {
+            return Regex.Replace(field, @"\\([0-7]{3})", m => ((char)Convert.ToInt32(m.Groups[1].Value, 8)).ToString());
+        }
+
+        /// <summary>The udev properties (E: lines) of a block device; empty when not available.</summary>
+        static Dictionary<string, string> ReadUdev(string device)
+        {
+            var values = new Dictionary<string, string>();
+            try
+            {
+                if (device == null || !device.StartsWith("/dev/", StringComparison.Ordinal))
+                    return values;
+                var number = File.ReadAllText("/sys/class/block/" + Path.GetFileName(device) + "/dev").Trim();
+                foreach (var line in File.ReadAllLines("/run/udev/data/b" + number))
+                {
+                    var eq = line.IndexOf('=');
+                    if (line.StartsWith("E:", StringComparison.Ordinal) && eq > 2)
+                        values[line.Substring(2, eq - 2)] = line.Substring(eq + 1);
+                }
+            }
+            catch (Exception)
+            {
+            }
+            return values;
+        }
+    }
+}

@@ -1,0 +1,117 @@
+// Stand-in for Caliburn.Micro (not served here): ViewModelBinder (WPF), joining a view to its model:
+// DataContext, view attachment, load notifications, close action and the x:Name conventions.
+using System;
+using System.Reflection;
+using System.Windows;
+using System.Windows.Threading;
+
+namespace Caliburn.Micro
+{
+    public static class ViewModelBinder
+    {
+        public static void Bind(object viewModel, DependencyObject view, object context)
+        {
+            if (view == null)
+            {
+                return;
+            }
+
+            var element = view as FrameworkElement;
+            if (element != null)
+            {
+                element.DataContext = viewModel;
+            }
+
+            if (viewModel == null)
+            {
+                return;
+            }
+
+            if (viewModel is IViewAware viewAware)
+            {
+                viewAware.AttachView(view, context);
+            }
+
+            if (viewModel is ViewAware hooks)
+            {
+                var close = GetCloseAction(view);
+                if (close != null)
+                {
+                    hooks.CloseAction = close;
+                }
+
+                if (element != null)
+                {
+                    WhenLoaded(element, () =>
+                    {
+                        hooks.RaiseViewLoaded(view);
+                        element.Dispatcher.BeginInvoke(DispatcherPriority.Loaded, new Action(() => hooks.RaiseViewReady(view)));
+                    });
+                }
+            }
+
+            ConventionManager.Apply(viewModel, view);
+        }
+
+        /// <summary>Runs the action once, when the element is loaded (now if it already is).</summary>
+        internal static void WhenLoaded(FrameworkElement element, Action action)
+        {
+            if (element.IsLoaded)
+            {
+                action();
+                return;
+            }
+
+            RoutedEventHandler handler = null;
+            handler = (s, e) =>
+            {
+                element.Loaded -= handler;
+                action();
+            };
+            element.Loaded += handler;
+        }
+
+        /// <summary>
+        /// A window is closed (with its DialogResult when shown modally); another view with a public
+        /// Close method (e.g. a child window) is closed through it.
+        /// </summary>
+        internal static Action<bool?> GetCloseAction(DependencyObject view)
+        {
+            if (view is Window window)
+            {
+                return dialogResult => CloseWindow(window, dialogResult);
+            }
+
+            var close = Array.Find(view.GetType().GetMethods(BindingFlags.Public | BindingFlags.Instance),
+                m => m.Name == "Close" && Array.TrueForAll(m.GetParameters(), p => p.IsOptional));
+            if (close == null)
+            {
+                return null;
+            }
+
+            return dialogResult =>
+            {
+                var args = Array.ConvertAll(close.GetParameters(), p => p.HasDefaultValue ? p.DefaultValue : null);
+                close.Invoke(view, args);
+            };
+        }
+
+        internal static void CloseWindow(Window window, bool? dialogResult)
+        {
+            if (dialogResult != null)
+            {
+                try
+                {
+                    // Only a modal window accepts a DialogResult; setting it closes the window.
+                    window.DialogResult = dialogResult;
+                    return;
+                }
+                catch (InvalidOperationException)
+                {
+                }
+            }
+
+            window.Close();
+        }
+    }
+}

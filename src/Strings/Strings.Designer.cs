@@ -1074,5 +1074,11 @@ namespace Kindlian.Strings {
                 return ResourceManager.GetString("IsShowBooksDetails", resourceCulture);
             }
         }
+        
+        public static string Paste {
+            get {
+                return ResourceManager.GetString("Paste", resourceCulture);
+            }
+        }
     }
 }

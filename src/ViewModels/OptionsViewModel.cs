@@ -111,9 +111,9 @@ namespace Kindlian.ViewModels
 
     public ICommand Navigate => navigateCommand;
 
-    private static void ApplyBase(bool isDark)
+    private static void ApplyBase(bool isLight)
     {
-      new PaletteHelper().SetLightDark(isDark);
+      new PaletteHelper().SetLightDark(!isLight);
     }
 
     #endregion

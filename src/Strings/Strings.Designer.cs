@@ -1080,5 +1080,11 @@ namespace Kindlian.Strings {
                 return ResourceManager.GetString("Paste", resourceCulture);
             }
         }
+        
+        public static string Rating {
+            get {
+                return ResourceManager.GetString("Rating", resourceCulture);
+            }
+        }
     }
 }

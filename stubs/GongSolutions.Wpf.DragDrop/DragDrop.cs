@@ -96,9 +96,7 @@ namespace GongSolutions.Wpf.DragDrop
         private static void SourceMouseDown(object sender, MouseButtonEventArgs e)
         {
             var element = (UIElement)sender;
-            dragSource = null;
-            clickedItem = null;
-            selectOnMouseUp = false;
+            ResetPendingDrag();
             if (e.ClickCount > 1 || !(e.OriginalSource is DependencyObject source))
             {
                 return;
@@ -121,13 +119,9 @@ namespace GongSolutions.Wpf.DragDrop
                     e.Handled = true;
                 }
             }
-            else
+            else if ((clickedItem = (element as FrameworkElement)?.DataContext) == null)
             {
-                clickedItem = (element as FrameworkElement)?.DataContext;
-                if (clickedItem == null)
-                {
-                    return;
-                }
+                return;
             }
             dragSource = element;
             dragStart = e.GetPosition(element);
@@ -139,6 +133,11 @@ namespace GongSolutions.Wpf.DragDrop
             {
                 itemsControl.SelectOnly(clickedItem);
             }
+            ResetPendingDrag();
+        }
+
+        private static void ResetPendingDrag()
+        {
             dragSource = null;
             clickedItem = null;
             selectOnMouseUp = false;
@@ -159,9 +158,7 @@ namespace GongSolutions.Wpf.DragDrop
             }
 
             var data = DraggedData(element, clickedItem);
-            dragSource = null;
-            clickedItem = null;
-            selectOnMouseUp = false;
+            ResetPendingDrag();
             dragging = true;
             try
             {
@@ -190,15 +187,11 @@ namespace GongSolutions.Wpf.DragDrop
             return itemsControl.Items.Cast<object>().Where(set.Contains).ToList();
         }
 
-        private static IDropTarget DropHandlerOf(UIElement element)
-        {
-            return GetDropHandler(element) ?? (element as FrameworkElement)?.DataContext as IDropTarget;
-        }
+        private static IDropTarget DropHandlerOf(UIElement element) =>
+            GetDropHandler(element) ?? (element as FrameworkElement)?.DataContext as IDropTarget;
 
-        private static object DataOf(DragEventArgs e)
-        {
-            return e.Data.GetDataPresent(DataFormat) ? e.Data.GetData(DataFormat) : e.Data;
-        }
+        private static object DataOf(DragEventArgs e) =>
+            e.Data.GetDataPresent(DataFormat) ? e.Data.GetData(DataFormat) : e.Data;
 
         private static void TargetDragOver(object sender, DragEventArgs e)
         {
@@ -219,8 +212,7 @@ namespace GongSolutions.Wpf.DragDrop
         {
             // Moving between children of the target also raises DragLeave: keep the adorner then.
             var element = (UIElement)sender;
-            var position = e.GetPosition(element);
-            if (!new Rect(element.RenderSize).Contains(position))
+            if (!new Rect(element.RenderSize).Contains(e.GetPosition(element)))
             {
                 RemoveAdorner();
             }

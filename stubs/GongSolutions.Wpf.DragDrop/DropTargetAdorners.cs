@@ -17,6 +17,11 @@ namespace GongSolutions.Wpf.DragDrop
     /// <summary>Base of the drop adorners: drawn over the drop target, never hit by the mouse.</summary>
     public abstract class DropTargetAdorner : Adorner
     {
+        static DropTargetAdorner()
+        {
+            Pen.Freeze();
+        }
+
         protected DropTargetAdorner(UIElement adornedElement, DropInfo dropInfo) : base(adornedElement)
         {
             DropInfo = dropInfo;
@@ -25,7 +30,7 @@ namespace GongSolutions.Wpf.DragDrop
 
         public DropInfo DropInfo { get; set; }
 
-        protected static Pen Pen { get; } = MakePen();
+        protected static readonly Pen Pen = new Pen(new SolidColorBrush(Color.FromRgb(0x21, 0x96, 0xF3)), 2);
 
         /// <summary>The target item's bounds in the adorned element, or the whole element when none.</summary>
         protected Rect TargetBounds()
@@ -36,13 +41,6 @@ namespace GongSolutions.Wpf.DragDrop
                 return new Rect(AdornedElement.RenderSize);
             }
             return item.TransformToAncestor(AdornedElement).TransformBounds(new Rect(item.RenderSize));
-        }
-
-        private static Pen MakePen()
-        {
-            var pen = new Pen(new SolidColorBrush(Color.FromRgb(0x21, 0x96, 0xF3)), 2);
-            pen.Freeze();
-            return pen;
         }
     }
 

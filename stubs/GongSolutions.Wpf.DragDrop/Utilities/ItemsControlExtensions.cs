@@ -26,11 +26,7 @@ namespace GongSolutions.Wpf.DragDrop.Utilities
         public static object GetItemAt(this ItemsControl itemsControl, DependencyObject element)
         {
             var container = itemsControl.GetItemContainer(element);
-            if (container == null)
-            {
-                return null;
-            }
-            var item = itemsControl.ItemContainerGenerator.ItemFromContainer(container);
+            var item = container == null ? null : itemsControl.ItemContainerGenerator.ItemFromContainer(container);
             return item == DependencyProperty.UnsetValue || item == CollectionView.NewItemPlaceholder ? null : item;
         }
 

@@ -117,6 +117,11 @@ namespace Kindlian.Services
                     EReader = KindlianRepository.GetEReaderByPrefix(disk.Serial),
                 };
             }
+            else
+            {
+                // A known device may come back at another drive letter.
+                device.Letter = disk.Letter;
+            }
 
             return device;
         }
@@ -353,7 +358,7 @@ namespace Kindlian.Services
                             // Hashes are matched without regard to case, and hashes with no
                             // matching book on the device are skipped.
                             var db = device.DeviceBooks.FirstOrDefault(book => string.Compare(book.KindleHashValue, hashBook, StringComparison.OrdinalIgnoreCase) == 0);
-                            if (db != null)
+                            if (db != null && !collection.Books.Contains(db.Book))
                             {
                                 collection.Books.Add(db.Book);
                             }

@@ -217,7 +217,7 @@ namespace Kindlian.ViewModels
 
       DeviceService.CountFileSizes(Device, dirInfo);
 
-      if (IsSyncCollections && IsSyncCollections)
+      if (IsCanSyncCollections && IsSyncCollections)
         DeviceService.ScanCollections(Device);
 
       // One save covers the import, pruning, sizes and collections.

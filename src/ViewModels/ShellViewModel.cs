@@ -1,3 +1,5 @@
+using System;
+using System.Linq;
 using System.Threading.Tasks;
 using AlfaReader.OPDS.Core;
 using Caliburn.Micro;
@@ -128,6 +130,13 @@ namespace Kindlian.ViewModels
                         if (message.Device == null || repository.Devices.Contains(message.Device))
                             break;
 
+                        // Device names are required and unique (the Devices table's index): a
+                        // disk without a label takes its reader's name, a second "Kindle" becomes
+                        // "Kindle (2)".
+                        var name = string.IsNullOrWhiteSpace(message.Device.Name) ? message.Device.EReader?.Name ?? message.Device.Serial : message.Device.Name;
+                        message.Device.Name = name;
+                        for (var n = 2; repository.Devices.Any(d => string.Equals(d.Name, message.Device.Name, StringComparison.OrdinalIgnoreCase)); n++)
+                            message.Device.Name = $"{name} ({n})";
                         repository.AddDevice(message.Device);
                         repository.Save();
                         await new DeviceFirstViewModel(message.Device).Show(new DeviceFirstView());

@@ -1,6 +1,5 @@
-// The real book reader is a renderer (the maker's reader library). This is the plain stand-in the
-// issue allows: a window that shows the book's title and path and opens the file with the
-// system's viewer.
+// Plain stand-in for the book reader (a renderer of the maker's reader library, not rebuilt): a
+// window that shows the book's title and path and opens the file with the system's viewer.
 using System;
 using System.Diagnostics;
 using System.IO;

@@ -6,10 +6,9 @@ namespace Kindlian.ViewModels
     /// Name dialog for a new or renamed collection (EditCollectionView). OK writes the name to the
     /// collection, so a new collection added by AddNewCollection carries it.
     /// </summary>
-    public class EditCollectionViewModel : ChildDialogScreen
+    public class EditCollectionViewModel : EditNameViewModel
     {
         private readonly Collection collection;
-        private string name;
 
         public EditCollectionViewModel(Collection collection)
         {
@@ -18,24 +17,10 @@ namespace Kindlian.ViewModels
             Name = collection.Name?.Trim() ?? string.Empty;
         }
 
-        public string Name
-        {
-            get { return name; }
-            set
-            {
-                name = value;
-                NotifyOfPropertyChange(() => Name);
-                NotifyOfPropertyChange(() => CanOK);
-            }
-        }
-
-        public bool CanOK => !string.IsNullOrWhiteSpace(Name);
-
-        public void OK()
+        public override void OK()
         {
             collection.Name = Name;
-            DialogResult = true;
-            Close();
+            base.OK();
         }
     }
 }

@@ -3,34 +3,13 @@ using Kindlian.Domain;
 namespace Kindlian.ViewModels
 {
     /// <summary>
-    /// Name dialog for a device (EditDeviceView). The caller applies Name when DialogResult is true.
+    /// Name dialog for a device (EditDeviceView).
     /// </summary>
-    public class EditDeviceViewModel : ChildDialogScreen
+    public class EditDeviceViewModel : EditNameViewModel
     {
-        private string name;
-
         public EditDeviceViewModel(Device device)
         {
             Name = device.Name;
-        }
-
-        public string Name
-        {
-            get { return name; }
-            set
-            {
-                name = value;
-                NotifyOfPropertyChange(() => Name);
-                NotifyOfPropertyChange(() => CanOK);
-            }
-        }
-
-        public bool CanOK => !string.IsNullOrWhiteSpace(Name);
-
-        public void OK()
-        {
-            DialogResult = true;
-            Close();
         }
     }
 }

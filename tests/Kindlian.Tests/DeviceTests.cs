@@ -14,22 +14,6 @@ namespace Kindlian.Tests
 {
     public class DeviceTests
     {
-        private static Device NewDevice(TestLibrary library, string serial, string name = "Kindle")
-        {
-            var repository = library.Repository;
-            var device = new Device
-            {
-                Name = name,
-                Serial = serial,
-                Letter = Path.Combine(library.Root, "device-" + serial),
-                Size = 1000,
-                FreeSpace = 400,
-                EReader = repository.GetEReaderByPrefix(serial)
-            };
-            Directory.CreateDirectory(device.BooksPath);
-            repository.AddDevice(device);
-            return device;
-        }
 
         private static string KindleHash(string kindlePath)
         {
@@ -57,7 +41,7 @@ namespace Kindlian.Tests
         {
             using (var library = new TestLibrary())
             {
-                var device = NewDevice(library, "B0D4000000000011");
+                var device = library.NewDevice("B0D4000000000011");
                 var path = library.MakeFile(Path.Combine("incoming", "a.azw3"), "kfx");
                 library.MakeFile(Path.Combine("incoming", "a.sdr", "a.azw3f"), "notes");
 
@@ -78,8 +62,8 @@ namespace Kindlian.Tests
         {
             using (var library = new TestLibrary())
             {
-                var first = NewDevice(library, "B0D4000000000012", "First");
-                var second = NewDevice(library, "B0D4000000000013", "Second");
+                var first = library.NewDevice("B0D4000000000012", "First");
+                var second = library.NewDevice("B0D4000000000013", "Second");
 
                 var book = Import(library, first, "a.mobi");
                 Assert.Same(book, Import(library, first, "a.mobi"));
@@ -97,7 +81,7 @@ namespace Kindlian.Tests
         {
             using (var library = new TestLibrary())
             {
-                var device = NewDevice(library, "B0D4000000000014");
+                var device = library.NewDevice("B0D4000000000014");
                 void Make(string name, int bytes) => File.WriteAllText(Path.Combine(device.BooksPath, name), new string('x', bytes));
                 Directory.CreateDirectory(Path.Combine(device.BooksPath, "Sub"));
                 Make("a.mobi", 10);
@@ -130,7 +114,7 @@ namespace Kindlian.Tests
         {
             using (var library = new TestLibrary())
             {
-                var device = NewDevice(library, "B0D4000000000015");
+                var device = library.NewDevice("B0D4000000000015");
                 var a = Import(library, device, "a.mobi");
                 var b = Import(library, device, "b.mobi");
                 string Hash(Book book) => device.DeviceBooks.Single(d => d.Book == book).KindleHashValue;
@@ -156,7 +140,7 @@ namespace Kindlian.Tests
         {
             using (var library = new TestLibrary())
             {
-                var device = NewDevice(library, "B0D4000000000016");
+                var device = library.NewDevice("B0D4000000000016");
                 var a = Import(library, device, "a.mobi");
                 var hash = device.DeviceBooks.Single().KindleHashValue;
                 CollectionsFile(device, "{\"First@x\": {\"books\": [\"" + hash + "\"], \"kindleHashId\": \"*1\"},"

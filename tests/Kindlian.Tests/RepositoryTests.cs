@@ -30,22 +30,6 @@ namespace Kindlian.Tests
             return new Book { Title = Path.GetFileNameWithoutExtension(relativePath), FilePath = library.MakeFile(relativePath), Size = 4 };
         }
 
-        private static Device NewDevice(TestLibrary library, string serial, string name = "Kindle")
-        {
-            var repository = library.Repository;
-            var device = new Device
-            {
-                Name = name,
-                Serial = serial,
-                Letter = Path.Combine(library.Root, "device-" + serial),
-                Size = 1000,
-                FreeSpace = 400,
-                EReader = repository.GetEReaderByPrefix(serial)
-            };
-            Directory.CreateDirectory(device.BooksPath);
-            repository.AddDevice(device);
-            return device;
-        }
 
         [Fact]
         public void SaveWritesChangesAndPublishesTheStatistics()
@@ -115,7 +99,7 @@ namespace Kindlian.Tests
                 repository.AddCollection(new Collection { Name = "fiction" }, null);
                 Assert.Equal(2, repository.GetLibraryCollections().Count());
 
-                var device = NewDevice(library, "B0D4000000000001");
+                var device = library.NewDevice("B0D4000000000001");
                 var onDevice = repository.CreateAndAddCollectionByName("Fiction", device);
                 Assert.NotSame(fiction, onDevice);
                 Assert.DoesNotContain(onDevice, repository.GetLibraryCollections());
@@ -136,7 +120,7 @@ namespace Kindlian.Tests
                 repository.AddBook(book);
                 var first = repository.CreateAndAddCollectionByName("First", null);
                 var second = repository.CreateAndAddCollectionByName("Second", null);
-                var device = NewDevice(library, "B0D4000000000002");
+                var device = library.NewDevice("B0D4000000000002");
                 var onDevice = repository.CreateAndAddCollectionByName("On device", device);
                 repository.AddBookToCollection(first, book);
                 repository.AddBookToCollection(onDevice, book);
@@ -182,7 +166,7 @@ namespace Kindlian.Tests
             using (var library = new TestLibrary())
             {
                 var repository = library.Repository;
-                var device = NewDevice(library, "B0D4000000000003");
+                var device = library.NewDevice("B0D4000000000003");
                 device.FilesTypeData = new FilesTypeData { MOBI = 300, MOBICount = 3, PDF = 20, PDFCount = 1, Others = 7 };
                 repository.Save();
 
@@ -224,7 +208,7 @@ namespace Kindlian.Tests
             using (var library = new TestLibrary())
             {
                 var repository = library.Repository;
-                var device = NewDevice(library, "B0D4000000000004");
+                var device = library.NewDevice("B0D4000000000004");
                 var book = NewBook(library, "a.mobi");
                 repository.AddBook(book);
                 var onDevice = Path.Combine(device.Letter, "documents", "Sub", "a.mobi");
@@ -251,7 +235,7 @@ namespace Kindlian.Tests
             using (var library = new TestLibrary())
             {
                 var repository = library.Repository;
-                var device = NewDevice(library, "B0D4000000000005");
+                var device = library.NewDevice("B0D4000000000005");
                 var book = NewBook(library, "a.mobi");
                 repository.AddBook(book);
                 var onDevice = library.MakeFile(Path.Combine("device-B0D4000000000005", "documents", "a.mobi"));
@@ -273,7 +257,7 @@ namespace Kindlian.Tests
             using (var library = new TestLibrary())
             {
                 var repository = library.Repository;
-                var device = NewDevice(library, "B0D4000000000006");
+                var device = library.NewDevice("B0D4000000000006");
                 var book = NewBook(library, "a.mobi");
                 repository.AddBook(book);
                 var onDevice = library.MakeFile(Path.Combine("device-B0D4000000000006", "documents", "a.mobi"));

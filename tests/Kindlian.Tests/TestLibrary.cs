@@ -4,6 +4,7 @@ using AlfaReader.ReaderService.Models;
 using Caliburn.Micro;
 using Kindlian.Controllers;
 using Kindlian.Data;
+using Kindlian.Domain;
 using Kindlian.Helpers;
 using Kindlian.Properties;
 using Kindlian.Services;
@@ -71,6 +72,26 @@ namespace Kindlian.Tests
             Directory.CreateDirectory(Path.GetDirectoryName(path));
             File.WriteAllText(path, content);
             return path;
+        }
+
+        /// <summary>
+        /// A device in a folder below Root (its Letter), added to the repository as the program
+        /// adds a plugged-in reader.
+        /// </summary>
+        public Device NewDevice(string serial, string name = "Kindle")
+        {
+            var device = new Device
+            {
+                Name = name,
+                Serial = serial,
+                Letter = Path.Combine(Root, "device-" + serial),
+                Size = 1000,
+                FreeSpace = 400,
+                EReader = Repository.GetEReaderByPrefix(serial)
+            };
+            Directory.CreateDirectory(device.BooksPath);
+            Repository.AddDevice(device);
+            return device;
         }
 
         public void Dispose()

@@ -37,6 +37,7 @@ namespace AlfaReader.ReaderService.Models
 
         public virtual void ExtractMetaData()
         {
+            // A file of another kind has no metadata to read: the file name stays its title.
         }
 
         /// <summary>
@@ -45,6 +46,7 @@ namespace AlfaReader.ReaderService.Models
         /// </summary>
         public virtual void ExtractThumb(int size)
         {
+            // A file of another kind has no cover: SmallImage stays null.
         }
 
         /// <summary>

@@ -16,6 +16,8 @@ namespace Kindlian.Core
 
         // Kindle DX, 2009
         public const string K3 = "B004";
+
+        // Kindle DX International, 2010
         public const string ST1_39 = "B005";
 
         // Kindle DX Graphite, 2010
@@ -30,13 +32,9 @@ namespace Kindlian.Core
         public const string ST1_3B = "B00E";
 
         // Kindle Touch (4th Generation), 2011
-        public const string K3_2 = "B012";
         public const string ST1_3E = "B00F";
         public const string ST1_3F = "B010";
         public const string ST1_40 = "B011";
-
-        // Kindle Fire (1st Generation), 2011
-        public const string T1_5 = "D01E";
 
         // Kindle (5th Generation), 2012
         public const string T1_3 = "9023";
@@ -89,12 +87,11 @@ namespace Kindlian.Core
         public const string Model_66 = "G090G7";
         public const string Model_67 = "G090KB";
         public const string Model_68 = "G090KC";
+        public const string Model_112 = "G090KE";
+
+        // Kindle Paperwhite Manga Model (7th Generation), 2016
         public const string Model_71 = "G090LK";
         public const string Model_72 = "G090LL";
-        public const string Model_87 = "G090KD";
-        public const string Model_109 = "G090KG";
-        public const string Model_112 = "G090KE";
-        public const string Model_113 = "G090KF";
 
         // Kindle Oasis (8th Generation), 2016
         public const string Model_83 = "G0B0GC";
@@ -109,8 +106,6 @@ namespace Kindlian.Core
         public const string Model_70 = "G000KA";
 
         // Kindle Oasis (9th Generation), 2017
-        public const string Fire_2 = "G000S1";
-        public const string Fire_3 = "G000S2";
         public const string Model_73 = "G000LV";
         public const string Model_74 = "G000LM";
         public const string Model_75 = "G000LN";
@@ -119,16 +114,8 @@ namespace Kindlian.Core
         public const string Model_78 = "G000P1";
         public const string Model_79 = "G000P2";
         public const string Model_80 = "G000P6";
-        public const string Model_100 = "G000P7";
-        public const string Model_101 = "G000P8";
-        public const string Model_102 = "G000S3";
-        public const string Model_103 = "G000S4";
-        public const string Model_104 = "G000S7";
-        public const string Model_105 = "G000SA";
 
         // Kindle Paperwhite (10th Generation), 2018
-        public const string KO_3 = "G000TJ";
-        public const string KS_1 = "G000TK";
         public const string Model_81 = "G000PP";
         public const string Model_82 = "G000T2";
         public const string Model_95 = "G000PW";
@@ -136,9 +123,6 @@ namespace Kindlian.Core
         public const string Model_97 = "G000T4";
         public const string Model_98 = "G000T5";
         public const string Model_99 = "G000T7";
-        public const string Model_106 = "G000TL";
-        public const string Model_107 = "G000TM";
-        public const string Model_114 = "G000TN";
 
         // Kindle (10th Generation), 2019
         public const string Model_115 = "G090VB";
@@ -164,6 +148,24 @@ namespace Kindlian.Core
         public const string Fire_7c = "?Fire_7c?";
         public const string Model_60 = "?Model_60?";
         public const string Model_110 = "?Model_110?";
+        public const string K3_2 = "?K3_2?";
+        public const string T1_5 = "?T1_5?";
+        public const string KO_3 = "?KO_3?";
+        public const string KS_1 = "?KS_1?";
+        public const string Fire_2 = "?Fire_2?";
+        public const string Fire_3 = "?Fire_3?";
+        public const string Model_87 = "?Model_87?";
+        public const string Model_100 = "?Model_100?";
+        public const string Model_101 = "?Model_101?";
+        public const string Model_102 = "?Model_102?";
+        public const string Model_103 = "?Model_103?";
+        public const string Model_104 = "?Model_104?";
+        public const string Model_105 = "?Model_105?";
+        public const string Model_106 = "?Model_106?";
+        public const string Model_107 = "?Model_107?";
+        public const string Model_109 = "?Model_109?";
+        public const string Model_113 = "?Model_113?";
+        public const string Model_114 = "?Model_114?";
     }
 
     /// <summary>Model names, grouped by model; several labels may name the same model.</summary>
@@ -171,14 +173,23 @@ namespace Kindlian.Core
     {
         // Models released in 2007
         public const string Kindle_T1 = "Kindle (1st Generation)";
+        public const string Model_100 = "Kindle (1st Generation)";
+        public const string Model_101 = "Kindle (1st Generation)";
+        public const string Model_102 = "Kindle (1st Generation)";
+        public const string Model_103 = "Kindle (1st Generation)";
+        public const string Model_104 = "Kindle (1st Generation)";
+        public const string Model_105 = "Kindle (1st Generation)";
+        public const string Model_106 = "Kindle (1st Generation)";
+        public const string Model_107 = "Kindle (1st Generation)";
 
         // Models released in 2009
         public const string Kindle_K2 = "Kindle (2nd Generation)";
         public const string Kindle_Keyboard = "Kindle (2nd Generation)";
         public const string Kindle_DX = "Kindle DX";
-        public const string Kindle_ST1_3E = "Kindle DX";
 
         // Models released in 2010
+        public const string Kindle_ST1_3E = "Kindle DX International";
+        public const string Kindle_Touch = "Kindle Keyboard (3rd Generation)";
         public const string Kindle_ST1_37 = "Kindle DX Graphite";
         public const string Kindle_ST1_38 = "Kindle Keyboard (3rd Generation)";
         public const string Kindle_ST1_39 = "Kindle Keyboard (3rd Generation)";
@@ -186,11 +197,9 @@ namespace Kindlian.Core
 
         // Models released in 2011
         public const string Kindle_ST1_3F = "Kindle (4th Generation)";
-        public const string Kindle_Touch = "Kindle Touch (4th Generation)";
         public const string Kindle_ST1_40 = "Kindle Touch (4th Generation)";
         public const string Kindle_ST1_41 = "Kindle Touch (4th Generation)";
         public const string Kindle_ST1_42 = "Kindle Touch (4th Generation)";
-        public const string Kindle_T1_5B = "Kindle Fire (1st Generation)";
 
         // Models released in 2012
         public const string Kindle_T1_4 = "Kindle (5th Generation)";
@@ -199,6 +208,7 @@ namespace Kindlian.Core
         public const string Kindle_T1_5 = "Kindle Paperwhite (5th Generation)";
         public const string Kindle_T1_5C = "Kindle Paperwhite (5th Generation)";
         public const string Kindle_T1_5E = "Kindle Paperwhite (5th Generation)";
+        public const string Kindle_T1_5B = "Kindle Fire HD 7 (2nd Generation)";
 
         // Models released in 2013
         public const string Kindle_T1_5F = "Kindle Paperwhite (6th Generation)";
@@ -209,9 +219,12 @@ namespace Kindlian.Core
         public const string Kindle_Paperwhite_4G_Wi = "Kindle Paperwhite (6th Generation)";
         public const string Kindle_Paperwhite_4 = "Kindle Paperwhite (6th Generation)";
         public const string Model_108 = "Kindle Paperwhite (6th Generation)";
+        public const string Model_109 = "Kindle Paperwhite (6th Generation)";
+        public const string Kindle_Voyage = "Kindle Paperwhite (6th Generation)";
         public const string Kindle_Fire = "Kindle Fire HD (3rd Generation)";
         public const string Kindle_Voyage_2 = "Kindle Fire HDX 7 (3rd Generation)";
         public const string Model_110 = "Kindle Fire HDX 7 (3rd Generation)";
+        public const string Kindle_Oasis = "Kindle Fire HDX 7 (3rd Generation)";
         public const string Kindle_Oasis_3 = "Kindle Fire HDX 8.9 (3rd Generation)";
 
         // Models released in 2014
@@ -233,13 +246,13 @@ namespace Kindlian.Core
         public const string Kindle_Fire_HD_HDX_2017 = "Kindle Paperwhite (7th Generation)";
         public const string Kindle_Fire_HD_10_7 = "Kindle Paperwhite (7th Generation)";
         public const string Kindle_Fire_HD_10_7P = "Kindle Paperwhite (7th Generation)";
-        public const string Kindle_Fire_HD_HDX_2019 = "Kindle Paperwhite (7th Generation)";
-        public const string Model_72 = "Kindle Paperwhite (7th Generation)";
-        public const string Model_87 = "Kindle Paperwhite (7th Generation)";
-        public const string Model_109 = "Kindle Paperwhite (7th Generation)";
+        // Also named by a 2016 line: the 7th generation was sold in white from 2016.
         public const string Model_112 = "Kindle Paperwhite (7th Generation)";
 
         // Models released in 2016
+        public const string Kindle_Fire_HD_HDX_2019 = "Kindle Paperwhite Manga Model (7th Generation)";
+        public const string Model_72 = "Kindle Paperwhite Manga Model (7th Generation)";
+        public const string Model_87 = "Kindle Oasis (8th Generation)";
         public const string Model_83 = "Kindle Oasis (8th Generation)";
         public const string Model_84 = "Kindle Oasis (8th Generation)";
         public const string Model_85 = "Kindle Oasis (8th Generation)";
@@ -249,7 +262,6 @@ namespace Kindlian.Core
         public const string Kindle_Fire_HD_HDX_2018 = "Kindle (8th Generation)";
 
         // Models released in 2017
-        public const string Kindle_Oasis = "Kindle Oasis (9th Generation)";
         public const string Model_73 = "Kindle Oasis (9th Generation)";
         public const string Model_74 = "Kindle Oasis (9th Generation)";
         public const string Model_75 = "Kindle Oasis (9th Generation)";
@@ -258,15 +270,8 @@ namespace Kindlian.Core
         public const string Model_78 = "Kindle Oasis (9th Generation)";
         public const string Model_79 = "Kindle Oasis (9th Generation)";
         public const string Model_80 = "Kindle Oasis (9th Generation)";
-        public const string Model_100 = "Kindle Oasis (9th Generation)";
-        public const string Model_101 = "Kindle Oasis (9th Generation)";
-        public const string Model_102 = "Kindle Oasis (9th Generation)";
-        public const string Model_103 = "Kindle Oasis (9th Generation)";
-        public const string Model_104 = "Kindle Oasis (9th Generation)";
-        public const string Model_105 = "Kindle Oasis (9th Generation)";
 
         // Models released in 2018
-        public const string Kindle_Voyage = "Kindle Paperwhite (10th Generation)";
         public const string Model_81 = "Kindle Paperwhite (10th Generation)";
         public const string Model_82 = "Kindle Paperwhite (10th Generation)";
         public const string Model_95 = "Kindle Paperwhite (10th Generation)";
@@ -274,12 +279,10 @@ namespace Kindlian.Core
         public const string Model_97 = "Kindle Paperwhite (10th Generation)";
         public const string Model_98 = "Kindle Paperwhite (10th Generation)";
         public const string Model_99 = "Kindle Paperwhite (10th Generation)";
-        public const string Model_106 = "Kindle Paperwhite (10th Generation)";
-        public const string Model_107 = "Kindle Paperwhite (10th Generation)";
-        public const string Model_114 = "Kindle Paperwhite (10th Generation)";
 
         // Models released in 2019
         public const string Model_115 = "Kindle (10th Generation)";
+        public const string Model_114 = "Kindle (10th Generation)";
         public const string Model_90 = "Kindle Oasis (10th Generation)";
         public const string Model_91 = "Kindle Oasis (10th Generation)";
         public const string Model_92 = "Kindle Oasis (10th Generation)";

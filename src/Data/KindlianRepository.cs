@@ -74,12 +74,12 @@ namespace Kindlian.Data
 			AddEReader(Prefixes.K2, Names.Kindle_K2, Years.Y2009, ImageNames.Kindle_K2);
 			AddEReader(Prefixes.K2_2, Names.Kindle_Keyboard, Years.Y2009, ImageNames.Kindle_K2);
 			AddEReader(Prefixes.K3, Names.Kindle_DX, Years.Y2009, ImageNames.Kindle_Keyboard);
-			AddEReader(Prefixes.K3_2, Names.Kindle_Touch, Years.Y2011, ImageNames.Kindle_Keyboard);
+			AddEReader(Prefixes.K3_2, Names.Kindle_Touch, Years.Y2010, ImageNames.Kindle_Keyboard);
 			AddEReader(Prefixes.DX, Names.Kindle_ST1_37, Years.Y2010, ImageNames.Kindle_DX);
 			AddEReader(Prefixes.K4, Names.Kindle_ST1_38, Years.Y2010, ImageNames.Kindle_Touch, true);
 			AddEReader(Prefixes.ST1_37, Names.Kindle_ST1_39, Years.Y2010, ImageNames.Kindle_Touch, true);
 			AddEReader(Prefixes.ST1_38, Names.Kindle_ST1_3B, Years.Y2010, ImageNames.Kindle_Touch, true);
-			AddEReader(Prefixes.ST1_39, Names.Kindle_ST1_3E, Years.Y2009, ImageNames.Kindle_ST1_37);
+			AddEReader(Prefixes.ST1_39, Names.Kindle_ST1_3E, Years.Y2010, ImageNames.Kindle_ST1_37);
 			AddEReader(Prefixes.ST1_3B, Names.Kindle_ST1_3F, Years.Y2011, ImageNames.Kindle_ST1_38, true);
 			AddEReader(Prefixes.ST1_3E, Names.Kindle_ST1_40, Years.Y2011, ImageNames.Kindle_ST1_40);
 			AddEReader(Prefixes.ST1_3F, Names.Kindle_ST1_41, Years.Y2011, ImageNames.Kindle_ST1_40);
@@ -89,7 +89,7 @@ namespace Kindlian.Data
 			AddEReader(Prefixes.ST1_43, Names.Kindle_T1_3, Years.Y2012, ImageNames.Kindle_ST1_41, true);
 			AddEReader(Prefixes.T1_3, Names.Kindle_T1_4, Years.Y2012, ImageNames.Kindle_ST1_37);
 			AddEReader(Prefixes.T1_4, Names.Kindle_T1_5, Years.Y2012, ImageNames.Kindle_ST1_37);
-			AddEReader(Prefixes.T1_5, Names.Kindle_T1_5B, Years.Y2011, ImageNames.Kindle_ST1_37);
+			AddEReader(Prefixes.T1_5, Names.Kindle_T1_5B, Years.Y2012, ImageNames.Kindle_ST1_37);
 			AddEReader(Prefixes.T1_5B, Names.Kindle_T1_5C, Years.Y2012, ImageNames.Kindle_ST1_37);
 			AddEReader(Prefixes.T1_5C, "Kindle Basic UK 5th Gen", Years.Y2012, ImageNames.Kindle_ST1_37);
 			AddEReader(Prefixes.T1_5D, Names.Kindle_T1_5E, Years.Y2012, ImageNames.Kindle_ST1_37);
@@ -107,12 +107,12 @@ namespace Kindlian.Data
 			AddEReader(Prefixes.V1_2, Names.Kindle_Paperwhite_4G_Wi, Years.Y2013, ImageNames.Kindle_ST1_37);
 			AddEReader(Prefixes.KO_1, Names.Kindle_Paperwhite_4, Years.Y2013, ImageNames.Kindle_ST1_37);
 			AddEReader(Prefixes.KO_2, Names.Kindle_Paperwhite_4, Years.Y2013, ImageNames.Kindle_ST1_37);
-			AddEReader(Prefixes.KO_3, Names.Kindle_Voyage, Years.Y2018, ImageNames.Kindle_ST1_37);
-			AddEReader(Prefixes.KS_1, Names.Kindle_Voyage, Years.Y2018, ImageNames.Kindle_ST1_37);
+			AddEReader(Prefixes.KO_3, Names.Kindle_Voyage, Years.Y2013, ImageNames.Kindle_ST1_37);
+			AddEReader(Prefixes.KS_1, Names.Kindle_Voyage, Years.Y2013, ImageNames.Kindle_ST1_37);
 			AddEReader(Prefixes.KS_2, Names.Kindle_Voyage_2, Years.Y2013, ImageNames.Kindle_ST1_37);
 			AddEReader(Prefixes.Fire_1, Names.Kindle_Voyage_2, Years.Y2013, ImageNames.Kindle_ST1_37);
-			AddEReader(Prefixes.Fire_2, Names.Kindle_Oasis, Years.Y2017, ImageNames.Kindle_ST1_37);
-			AddEReader(Prefixes.Fire_3, Names.Kindle_Oasis, Years.Y2017, ImageNames.Kindle_ST1_37);
+			AddEReader(Prefixes.Fire_2, Names.Kindle_Oasis, Years.Y2013, ImageNames.Kindle_ST1_37);
+			AddEReader(Prefixes.Fire_3, Names.Kindle_Oasis, Years.Y2013, ImageNames.Kindle_ST1_37);
 			AddEReader(Prefixes.Fire_8B, Names.Kindle_Oasis_3, Years.Y2013, ImageNames.Kindle_ST1_37);
 			AddEReader(Prefixes.Fire_4, Names.Kindle_Oasis_3, Years.Y2013, ImageNames.Kindle_ST1_37);
 			AddEReader(Prefixes.Fire_9, Names.Kindle_Fire, Years.Y2013, ImageNames.Kindle_ST1_37);
@@ -139,8 +139,8 @@ namespace Kindlian.Data
 			AddEReader(Prefixes.Model_68, Names.Kindle_Fire_HD_10_7P, Years.Y2015, ImageNames.Kindle_2019);
 			AddEReader(Prefixes.Model_69, Names.Kindle_Fire_HD_HDX_2018, Years.Y2016, ImageNames.Kindle_2019);
 			AddEReader(Prefixes.Model_70, Names.Kindle_Fire_HD_HDX_2018, Years.Y2016, ImageNames.Kindle_2019);
-			AddEReader(Prefixes.Model_71, Names.Kindle_Fire_HD_HDX_2019, Years.Y2015, ImageNames.Kindle_2019);
-			AddEReader(Prefixes.Model_72, Names.Model_72, Years.Y2015, ImageNames.Kindle_2019);
+			AddEReader(Prefixes.Model_71, Names.Kindle_Fire_HD_HDX_2019, Years.Y2016, ImageNames.Kindle_2019);
+			AddEReader(Prefixes.Model_72, Names.Model_72, Years.Y2016, ImageNames.Kindle_2019);
 			AddEReader(Prefixes.Model_73, Names.Model_73, Years.Y2017, ImageNames.Kindle_Paperwhite);
 			AddEReader(Prefixes.Model_74, Names.Model_74, Years.Y2017, ImageNames.Kindle_Paperwhite);
 			AddEReader(Prefixes.Model_75, Names.Model_75, Years.Y2017, ImageNames.Kindle_Paperwhite);
@@ -155,7 +155,7 @@ namespace Kindlian.Data
 			AddEReader(Prefixes.Model_84, Names.Model_84, Years.Y2016, ImageNames.Kindle_Voyage);
 			AddEReader(Prefixes.Model_85, Names.Model_85, Years.Y2016, ImageNames.Kindle_Voyage);
 			AddEReader(Prefixes.Model_86, Names.Model_86, Years.Y2016, ImageNames.Kindle_Voyage);
-			AddEReader(Prefixes.Model_87, Names.Model_87, Years.Y2015, ImageNames.Kindle_Voyage);
+			AddEReader(Prefixes.Model_87, Names.Model_87, Years.Y2016, ImageNames.Kindle_Voyage);
 			AddEReader(Prefixes.Model_88, Names.Model_88, Years.Y2016, ImageNames.Kindle_Oasis);
 			AddEReader(Prefixes.Model_89, Names.Model_89, Years.Y2016, ImageNames.Kindle_Oasis);
 			AddEReader(Prefixes.Model_90, Names.Model_90, Years.Y2019, ImageNames.Kindle_Voyage);
@@ -168,21 +168,21 @@ namespace Kindlian.Data
 			AddEReader(Prefixes.Model_97, Names.Model_97, Years.Y2018, ImageNames.Kindle_Oasis_2);
 			AddEReader(Prefixes.Model_98, Names.Model_98, Years.Y2018, ImageNames.Kindle_Oasis_2);
 			AddEReader(Prefixes.Model_99, Names.Model_99, Years.Y2018, ImageNames.Kindle_Oasis_2);
-			AddEReader(Prefixes.Model_100, Names.Model_100, Years.Y2017, ImageNames.Kindle_Oasis_Chrome);
-			AddEReader(Prefixes.Model_101, Names.Model_101, Years.Y2017, ImageNames.Kindle_Oasis_Chrome);
-			AddEReader(Prefixes.Model_102, Names.Model_102, Years.Y2017, ImageNames.Kindle_Fire);
-			AddEReader(Prefixes.Model_103, Names.Model_103, Years.Y2017, ImageNames.Kindle_Fire);
-			AddEReader(Prefixes.Model_104, Names.Model_104, Years.Y2017, ImageNames.Kindle_Fire_HD_7);
-			AddEReader(Prefixes.Model_105, Names.Model_105, Years.Y2017, ImageNames.Kindle_Fire_HD_7);
-			AddEReader(Prefixes.Model_106, Names.Model_106, Years.Y2018, ImageNames.Kindle_Fire_HD_7);
-			AddEReader(Prefixes.Model_107, Names.Model_107, Years.Y2018, ImageNames.Kindle_Fire_HD_7);
+			AddEReader(Prefixes.Model_100, Names.Model_100, Years.Y2007, ImageNames.Kindle_Oasis_Chrome);
+			AddEReader(Prefixes.Model_101, Names.Model_101, Years.Y2007, ImageNames.Kindle_Oasis_Chrome);
+			AddEReader(Prefixes.Model_102, Names.Model_102, Years.Y2007, ImageNames.Kindle_Fire);
+			AddEReader(Prefixes.Model_103, Names.Model_103, Years.Y2007, ImageNames.Kindle_Fire);
+			AddEReader(Prefixes.Model_104, Names.Model_104, Years.Y2007, ImageNames.Kindle_Fire_HD_7);
+			AddEReader(Prefixes.Model_105, Names.Model_105, Years.Y2007, ImageNames.Kindle_Fire_HD_7);
+			AddEReader(Prefixes.Model_106, Names.Model_106, Years.Y2007, ImageNames.Kindle_Fire_HD_7);
+			AddEReader(Prefixes.Model_107, Names.Model_107, Years.Y2007, ImageNames.Kindle_Fire_HD_7);
 			AddEReader(Prefixes.Model_108, Names.Model_108, Years.Y2013, ImageNames.Kindle_Fire_HD_8);
-			AddEReader(Prefixes.Model_109, Names.Model_109, Years.Y2015, ImageNames.Kindle_Fire_HD_8);
+			AddEReader(Prefixes.Model_109, Names.Model_109, Years.Y2013, ImageNames.Kindle_Fire_HD_8);
 			AddEReader(Prefixes.Model_110, Names.Model_110, Years.Y2013, ImageNames.Kindle_Fire_HD_8_2);
 			AddEReader(Prefixes.Model_111, Names.Model_111, Years.Y2014, ImageNames.Model_111);
 			AddEReader(Prefixes.Model_112, Names.Model_112, Years.Y2015, ImageNames.Model_112);
-			AddEReader(Prefixes.Model_113, Names.Model_112, Years.Y2015, ImageNames.Model_112);
-			AddEReader(Prefixes.Model_114, Names.Model_114, Years.Y2018, ImageNames.Model_112);
+			AddEReader(Prefixes.Model_113, Names.Model_112, Years.Y2016, ImageNames.Model_112);
+			AddEReader(Prefixes.Model_114, Names.Model_114, Years.Y2019, ImageNames.Model_112);
 			AddEReader(Prefixes.Model_115, Names.Model_115, Years.Y2019, ImageNames.Model_115);
 
 			// Save runs on every Load, even when nothing new was seeded, and so also publishes the
@@ -642,9 +642,9 @@ namespace Kindlian.Data
 			var deviceBook = device.DeviceBooks.SingleOrDefault(db => db.Book.Equals(book) && db.Device.Equals(device));
 			if (deviceBook != null)
 			{
-				// Only the first device collection holding the book loses it. Any other
-				// collections on the device keep it.
-				device.Collections.FirstOrDefault(c => c.Books.Contains(book))?.Books.Remove(book);
+				// Every device collection holding the book loses it.
+				foreach (var collection in device.Collections.Where(c => c.Books.Contains(book)).ToList())
+					collection.Books.Remove(book);
 				device.DeviceBooks.Remove(deviceBook);
 			}
 		}

@@ -102,11 +102,10 @@ namespace Kindlian.Helpers
         public static List<QuickIOFileInfo> GetKindleFiles(QuickIODirectoryInfo dir)
         {
             List<QuickIOFileInfo> files = new List<QuickIOFileInfo>();
-            // The extension lookup uses List.Contains, which is case-sensitive, so "Book.MOBI"
-            // does not match ".mobi".
+            // The extension lookup ignores case, so "Book.MOBI" matches ".mobi".
             foreach (var file in
                 dir.EnumerateFiles("*.*", SearchOption, QuickIOEnumerateOptions.None)
-                    .Where(f => KindlleFileExtensions.Contains(Path.GetExtension(f.FullName)))
+                    .Where(f => KindlleFileExtensions.Contains(Path.GetExtension(f.FullName), StringComparer.OrdinalIgnoreCase))
                     .Where(f => !string.Equals(f.Name, "thumbnail.jpeg", StringComparison.OrdinalIgnoreCase) &&
                                 !string.Equals(f.Name, "thumbnail.jpg", StringComparison.OrdinalIgnoreCase)))
             {

@@ -184,8 +184,7 @@ namespace Kindlian.ViewModels
             get
             {
                 // Type is upper case ("EPUB"), so it is lower-cased before matching. Type has no
-                // setter here, so no change notification is ever raised for
-                // this brush.
+                // setter here, so no change notification is ever raised for this brush.
                 switch (Type?.ToLower())
                 {
                     case "docx":

@@ -4,7 +4,8 @@ using System.Windows.Input;
 namespace Kindlian.ViewModels
 {
     /// <summary>
-    /// A command that runs a delegate. CanExecuteChanged is raised only by InvalidateCanExecute.
+    /// A command that runs a delegate. Bound controls ask CanExecute again whenever WPF requeries
+    /// its commands, and on InvalidateCanExecute.
     /// </summary>
     public class DelegateCommand : ICommand
     {
@@ -17,7 +18,11 @@ namespace Kindlian.ViewModels
             this.canExecute = canExecute;
         }
 
-        public event EventHandler CanExecuteChanged;
+        public event EventHandler CanExecuteChanged
+        {
+            add { CommandManager.RequerySuggested += value; }
+            remove { CommandManager.RequerySuggested -= value; }
+        }
 
         public bool CanExecute(object parameter)
         {
@@ -30,11 +35,11 @@ namespace Kindlian.ViewModels
         }
 
         /// <summary>
-        /// Tells bound controls to ask CanExecute again; raised on the UI thread.
+        /// Asks WPF to requery every bound command.
         /// </summary>
         public void InvalidateCanExecute()
         {
-            Caliburn.Micro.Execute.OnUIThread(() => CanExecuteChanged?.Invoke(this, EventArgs.Empty));
+            CommandManager.InvalidateRequerySuggested();
         }
     }
 }

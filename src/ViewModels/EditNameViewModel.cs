@@ -19,7 +19,7 @@ namespace Kindlian.ViewModels
             }
         }
 
-        public bool CanOK => !string.IsNullOrWhiteSpace(Name);
+        public virtual bool CanOK => !string.IsNullOrWhiteSpace(Name);
 
         public virtual void OK()
         {

@@ -84,7 +84,7 @@ namespace Kindlian.Tests
                 var broken = Scan(Write("Broken.mobi", new byte[100]));
 
                 Assert.Equal("The Road", pdf.Title);
-                Assert.Null(pdf.Author);
+                Assert.Equal("", pdf.Author);
                 Assert.Null(pdf.CoverPath);
                 Assert.Equal(12UL, pdf.Size);
                 Assert.Equal("Broken", broken.Title);

@@ -102,6 +102,35 @@ namespace Kindlian.Tests
             }
         }
 
+        [Fact]
+        public void BookFilesOfAnyCaseAreFoundOutsideSdrFolders()
+        {
+            using (var library = new TestLibrary())
+            {
+                var device = library.NewDevice("B0D4000000000017");
+                foreach (var name in new[] { "BOOK.MOBI", "b.Azw3", "song.mp3", Path.Combine("b.sdr", "b.mobi") })
+                    library.MakeFile(Path.Combine("device-B0D4000000000017", "documents", name));
+
+                var files = IOHelper.GetKindleFiles(new QuickIODirectoryInfo(device.BooksPath));
+
+                Assert.Equal(new[] { "BOOK.MOBI", "b.Azw3" }, files.Select(f => f.Name).OrderBy(n => n, StringComparer.Ordinal));
+            }
+        }
+
+        [Fact]
+        public void ADeviceCannotBeRenamedToANameAnotherDeviceHolds()
+        {
+            using (var library = new TestLibrary())
+            {
+                library.NewDevice("B0D4000000000018", "Kitchen");
+                var edit = new EditDeviceViewModel(library.NewDevice("B0D4000000000019", "Bedroom"));
+
+                Assert.True(edit.CanOK);
+                edit.Name = "kitchen";
+                Assert.False(edit.CanOK);
+            }
+        }
+
         private static void CollectionsFile(Device device, string json)
         {
             var path = device.Letter + DeviceService.JsonCollectionFileName;

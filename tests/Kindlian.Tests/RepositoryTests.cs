@@ -262,7 +262,9 @@ namespace Kindlian.Tests
                 repository.AddBook(book);
                 var onDevice = library.MakeFile(Path.Combine("device-B0D4000000000006", "documents", "a.mobi"));
                 var collection = repository.CreateAndAddCollectionByName("Read later", device);
+                var other = repository.CreateAndAddCollectionByName("Favourites", device);
                 repository.AddBookToDevice(device, collection, book, onDevice);
+                repository.AddBookToDevice(device, other, book, onDevice);
                 repository.Save();
 
                 var found = repository.CheckDeviceBookFileExists(device, book);
@@ -276,6 +278,7 @@ namespace Kindlian.Tests
                 repository.Save();
                 Assert.Empty(device.DeviceBooks);
                 Assert.DoesNotContain(book, collection.Books);
+                Assert.DoesNotContain(book, other.Books);
                 Assert.Empty(library.Restart().GetDeviceBySerial("B0D4000000000006").DeviceBooks);
             }
         }

@@ -6,8 +6,18 @@ using System.Windows.Markup;
 
 namespace MahApps.Metro.Controls
 {
-    /// <summary>The program's main window type; dialogs are shown over it.</summary>
+    /// <summary>
+    /// The program's main window type; dialogs are shown over it. Background and foreground follow
+    /// the theme brushes, the border shows the primary colour.
+    /// </summary>
     public class MetroWindow : Window
     {
+        public MetroWindow()
+        {
+            SetResourceReference(BackgroundProperty, "MahApps.Brushes.ThemeBackground");
+            SetResourceReference(ForegroundProperty, "MahApps.Brushes.ThemeForeground");
+            SetResourceReference(BorderBrushProperty, "PrimaryHueMidBrush");
+            BorderThickness = new Thickness(1);
+        }
     }
 }

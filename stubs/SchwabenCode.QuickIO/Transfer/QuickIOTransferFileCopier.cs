@@ -64,7 +64,7 @@ namespace SchwabenCode.QuickIO.Transfer
                 return;
             }
 
-            var args = new QuickIOTransferFileCopyFinishedEventArgs(sourcePath, targetPath, total);
+            var args = new QuickIOTransferFileCopyFinishedEventArgs(sourcePath, targetPath);
             observer.OnFileCopyFinished(args);
             finished?.Invoke(args);
         }

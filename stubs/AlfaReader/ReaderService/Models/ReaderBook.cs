@@ -22,7 +22,10 @@ namespace AlfaReader.ReaderService.Models
 
         public string DisplayTitle { get; protected set; }
 
-        public string AllAuthors { get; protected set; }
+        /// <summary>
+        /// The authors joined with ", "; the empty string when there are none.
+        /// </summary>
+        public string AllAuthors { get; protected set; } = string.Empty;
 
         public string Description { get; protected set; }
 

@@ -48,13 +48,25 @@ namespace SchwabenCode.QuickIO.Transfer.Events
 
     public class QuickIOTransferFileCopyFinishedEventArgs : QuickIOTransferFileEventArgs
     {
-        public QuickIOTransferFileCopyFinishedEventArgs(string sourcePath, string targetPath, ulong totalBytes)
+        public QuickIOTransferFileCopyFinishedEventArgs(string sourcePath, string targetPath)
             : base(sourcePath, targetPath)
         {
-            TotalBytes = totalBytes;
+            JobEventArgs = new QuickIOTransferJobEventArgs(targetPath);
         }
 
-        public ulong TotalBytes { get; }
+        /// <summary>The event data of the finished copy job.</summary>
+        public QuickIOTransferJobEventArgs JobEventArgs { get; }
+    }
+
+    public class QuickIOTransferJobEventArgs : EventArgs
+    {
+        public QuickIOTransferJobEventArgs(string targetPath)
+        {
+            TargetPath = targetPath;
+        }
+
+        /// <summary>Full path of the job's target file.</summary>
+        public string TargetPath { get; }
     }
 
     public class QuickIOTransferFileCopyErrorEventArgs : QuickIOTransferFileEventArgs

@@ -1,6 +1,5 @@
 using System;
 using System.ComponentModel;
-using System.Diagnostics;
 using System.Runtime.InteropServices;
 using System.Threading;
 using Microsoft.Win32.SafeHandles;
@@ -8,7 +7,8 @@ using Microsoft.Win32.SafeHandles;
 namespace Kindlian.USB
 {
     /// <summary>
-    /// Ejects a removable drive. Failures throw; the caller shows the message.
+    /// Ejects a removable drive: locks and dismounts the volume, then ejects the medium. Failures
+    /// throw; the caller shows the message.
     /// </summary>
     public static class RemoveDriveTools
     {
@@ -32,19 +32,8 @@ namespace Kindlian.USB
         static extern bool DeviceIoControl(SafeFileHandle device, uint code, byte[] inBuffer, int inSize,
             IntPtr outBuffer, int outSize, out int returned, IntPtr overlapped);
 
-        /// <param name="driveLetter">"E:" on Windows; the mount point path elsewhere.</param>
+        /// <param name="driveLetter">"E:"</param>
         public static void RemoveDrive(string driveLetter)
-        {
-            if (string.IsNullOrWhiteSpace(driveLetter))
-                throw new ArgumentException("No drive given.", nameof(driveLetter));
-
-            if (Environment.OSVersion.Platform == PlatformID.Win32NT)
-                EjectWindows(driveLetter);
-            else
-                Unmount(driveLetter);
-        }
-
-        static void EjectWindows(string driveLetter)
         {
             var path = @"\\.\" + driveLetter.TrimEnd('\\', '/');
             using (var handle = CreateFile(path, GenericRead | GenericWrite, FileShareRead | FileShareWrite,
@@ -70,36 +59,6 @@ namespace Kindlian.USB
         static bool Control(SafeFileHandle handle, uint code, byte[] input)
         {
             return DeviceIoControl(handle, code, input, input?.Length ?? 0, IntPtr.Zero, 0, out _, IntPtr.Zero);
-        }
-
-        // Not Windows: a plain stand-in for the eject, which only unmounts the mount point with
-        // `umount` (the drive itself is not powered off).
-        static void Unmount(string mountPoint)
-        {
-            var info = new ProcessStartInfo("umount", "\"" + mountPoint.Replace("\"", "\\\"") + "\"")
-            {
-                UseShellExecute = false,
-                RedirectStandardOutput = true,
-                RedirectStandardError = true,
-                CreateNoWindow = true,
-            };
-            using (var process = Process.Start(info))
-            {
-                var error = process.StandardError.ReadToEndAsync();
-                var output = process.StandardOutput.ReadToEndAsync();
-                if (!process.WaitForExit(10000))
-                {
-                    try { process.Kill(); } catch (InvalidOperationException) { }
-                    throw new InvalidOperationException($"umount {mountPoint} did not finish in 10 seconds.");
-                }
-                if (process.ExitCode != 0)
-                {
-                    var message = error.Result.Trim();
-                    if (message.Length == 0)
-                        message = output.Result.Trim();
-                    throw new InvalidOperationException(message.Length > 0 ? message : $"umount {mountPoint} failed ({process.ExitCode}).");
-                }
-            }
         }
     }
 }

@@ -3,8 +3,7 @@ using System.Collections.ObjectModel;
 namespace Kindlian.USB
 {
     /// <summary>
-    /// A removable USB disk. Name and Letter both hold the drive ("E:"); where there are no drive
-    /// letters (Mono/Linux) they hold the mount point path without a trailing separator.
+    /// A removable USB disk. Name and Letter both hold the drive ("E:").
     /// </summary>
     public class UsbDisk
     {

@@ -1,10 +1,8 @@
 using System;
 using System.Collections.Generic;
 using System.Diagnostics;
-using System.IO;
 using System.Linq;
 using System.Management;
-using System.Text.RegularExpressions;
 using System.Threading;
 
 namespace Kindlian.USB
@@ -34,7 +32,7 @@ namespace Kindlian.USB
         /// <summary>
         /// Raised one event at a time, on the thread that created the manager when it has a
         /// synchronization context (the UI thread), else on a timer thread. A removed disk is the one seen before,
-        /// so its Name is its letter (mount point path on Linux).
+        /// so its Name is its letter.
         /// </summary>
         public event UsbStateChangedEventHandler StateChanged
         {
@@ -116,12 +114,12 @@ namespace Kindlian.USB
             return result;
         }
 
-        /// <summary>Returns null when the disks could not be read.</summary>
+        /// <summary>Returns null when the disks could not be read (WMI exists on Windows only).</summary>
         static List<UsbDisk> TryReadDisks()
         {
             try
             {
-                return Environment.OSVersion.Platform == PlatformID.Win32NT ? ReadWmiDisks() : ReadMountedDisks();
+                return ReadWmiDisks();
             }
             catch (Exception e)
             {
@@ -184,97 +182,6 @@ namespace Kindlian.USB
             if (amp < 0)
                 return last;
             return amp == last.LastIndexOf('&') ? last.Substring(0, amp) : string.Empty;
-        }
-
-        /// <summary>
-        /// Mono/Linux: mounted drives that report Removable or live under /media or /run/media.
-        /// Model and serial come from the udev database when it is there.
-        /// </summary>
-        static List<UsbDisk> ReadMountedDisks()
-        {
-            var disks = new List<UsbDisk>();
-            var devices = ReadMountDevices();
-            foreach (var drive in DriveInfo.GetDrives())
-            {
-                try
-                {
-                    var root = drive.RootDirectory.FullName;
-                    var path = root.Length > 1 ? root.TrimEnd(Path.DirectorySeparatorChar) : root;
-                    var removable = drive.DriveType == DriveType.Removable
-                        || path.StartsWith("/media/", StringComparison.Ordinal)
-                        || path.StartsWith("/run/media/", StringComparison.Ordinal);
-                    if (!removable || !drive.IsReady)
-                        continue;
-
-                    devices.TryGetValue(path, out var device);
-                    var udev = ReadUdev(device);
-                    udev.TryGetValue("ID_VENDOR", out var vendor);
-                    udev.TryGetValue("ID_MODEL", out var model);
-                    udev.TryGetValue("ID_SERIAL_SHORT", out var serial);
-                    var label = drive.VolumeLabel;
-                    disks.Add(new UsbDisk
-                    {
-                        Name = path,
-                        Letter = path,
-                        Volume = string.IsNullOrEmpty(label) || label.IndexOf('/') >= 0 ? Path.GetFileName(path) : label,
-                        Model = $"{vendor} {model}".Replace('_', ' ').Trim(),
-                        Serial = serial ?? string.Empty,
-                        Size = (ulong)drive.TotalSize,
-                        FreeSpace = (ulong)drive.AvailableFreeSpace,
-                    });
-                }
-                catch (Exception)
-                {
-                    // A drive that vanished or cannot be read is left out.
-                }
-            }
-            return disks;
-        }
-
-        /// <summary>Mount point -> device ("/media/user/Kindle" -> "/dev/sdb1") from /proc/mounts.</summary>
-        static Dictionary<string, string> ReadMountDevices()
-        {
-            var result = new Dictionary<string, string>();
-            try
-            {
-                foreach (var line in File.ReadAllLines("/proc/mounts"))
-                {
-                    var fields = line.Split(' ');
-                    if (fields.Length > 1)
-                        result[Unescape(fields[1])] = Unescape(fields[0]);
-                }
-            }
-            catch (Exception)
-            {
-            }
-            return result;
-        }
-
-        static string Unescape(string field)
-        {
-            return Regex.Replace(field, @"\\([0-7]{3})", m => ((char)Convert.ToInt32(m.Groups[1].Value, 8)).ToString());
-        }
-
-        /// <summary>The udev properties (E: lines) of a block device; empty when not available.</summary>
-        static Dictionary<string, string> ReadUdev(string device)
-        {
-            var values = new Dictionary<string, string>();
-            try
-            {
-                if (device == null || !device.StartsWith("/dev/", StringComparison.Ordinal))
-                    return values;
-                var number = File.ReadAllText("/sys/class/block/" + Path.GetFileName(device) + "/dev").Trim();
-                foreach (var line in File.ReadAllLines("/run/udev/data/b" + number))
-                {
-                    var eq = line.IndexOf('=');
-                    if (line.StartsWith("E:", StringComparison.Ordinal) && eq > 2)
-                        values[line.Substring(2, eq - 2)] = line.Substring(eq + 1);
-                }
-            }
-            catch (Exception)
-            {
-            }
-            return values;
         }
     }
 }

@@ -13,9 +13,7 @@ namespace LogicNP.CryptoLicensing
 
     public enum LicenseStorageMode
     {
-        None,
-        ToFile,
-        ToRegistry
+        ToFile
     }
 
     /// <summary>A licence that is never valid. The storage mode and validation key are accepted and ignored.</summary>

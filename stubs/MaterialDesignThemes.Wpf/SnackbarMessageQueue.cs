@@ -26,10 +26,6 @@ namespace MaterialDesignThemes.Wpf
         private readonly TimeSpan messageDuration;
         private bool showing;
 
-        public SnackbarMessageQueue() : this(TimeSpan.FromSeconds(3))
-        {
-        }
-
         public SnackbarMessageQueue(TimeSpan messageDuration)
         {
             this.messageDuration = messageDuration;

@@ -24,15 +24,6 @@ namespace SchwabenCode.QuickIO
 
         public bool Exists => Directory.Exists(FullName);
 
-        public QuickIOPathInfo Parent
-        {
-            get
-            {
-                var parent = QuickIOPathHelper.GetParent(FullName);
-                return parent == null ? null : new QuickIOPathInfo(parent);
-            }
-        }
-
         /// <summary>
         /// Files of this folder (and of its sub-folders with AllDirectories) whose name matches
         /// the pattern. With SuppressAllExceptions a folder that cannot be read is skipped.

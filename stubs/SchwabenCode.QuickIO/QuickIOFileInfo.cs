@@ -29,12 +29,6 @@ namespace SchwabenCode.QuickIO
         /// <summary>Size of the file in bytes.</summary>
         public ulong Length => (ulong)new FileInfo(FullName).Length;
 
-        /// <summary>Same as <see cref="Length"/>.</summary>
-        public ulong Bytes => Length;
-
-        /// <summary>Root of the path, as Path.GetPathRoot gives it (e.g. "E:\").</summary>
-        public string RootFullName => Path.GetPathRoot(FullName);
-
         public string ParentFullName => QuickIOPathHelper.GetParent(FullName);
 
         public QuickIOPathInfo Parent

@@ -4,10 +4,7 @@ namespace AlfaReader.OPDS.Core
     public enum OPDSMessages
     {
         /// <summary>A book file was downloaded to <see cref="FileMessage.FilePath"/> and should join the library.</summary>
-        DownloadFile,
-
-        /// <summary>A book file at <see cref="FileMessage.FilePath"/> should be opened.</summary>
-        OpenFile
+        DownloadFile
     }
 
     public class FileMessage

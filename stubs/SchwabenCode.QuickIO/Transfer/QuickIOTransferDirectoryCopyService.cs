@@ -77,10 +77,10 @@ namespace SchwabenCode.QuickIO.Transfer
             {
                 Directory.CreateDirectory(path);
             }
-            catch (Exception ex)
+            catch (Exception)
             {
                 failedFolders.Add(path);
-                Observer.OnDirectoryCreationError(new QuickIOTransferDirectoryCreationErrorEventArgs(path, ex));
+                Observer.OnDirectoryCreationError(new QuickIOTransferDirectoryCreationErrorEventArgs(path));
             }
         }
     }

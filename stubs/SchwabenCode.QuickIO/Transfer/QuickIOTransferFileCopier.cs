@@ -32,15 +32,11 @@ namespace SchwabenCode.QuickIO.Transfer
                 error = ex;
             }
 
-            observer.OnFileCopyStarted(new QuickIOTransferFileCopyStartedEventArgs(sourcePath, targetPath, total));
+            observer.OnFileCopyStarted(new QuickIOTransferFileCopyStartedEventArgs(sourcePath, targetPath));
 
             if (error == null)
             {
-                if (IsSameFile(sourcePath, targetPath))
-                {
-                    error = new IOException("The source and the target are the same file: " + targetPath);
-                }
-                else if (!overwrite && File.Exists(targetPath))
+                if (!overwrite && File.Exists(targetPath))
                 {
                     error = new IOException("The target file already exists: " + targetPath);
                 }
@@ -60,7 +56,7 @@ namespace SchwabenCode.QuickIO.Transfer
 
             if (error != null)
             {
-                observer.OnFileCopyError(new QuickIOTransferFileCopyErrorEventArgs(sourcePath, targetPath, error));
+                observer.OnFileCopyError(new QuickIOTransferFileCopyErrorEventArgs(sourcePath, targetPath));
                 return;
             }
 
@@ -128,15 +124,6 @@ namespace SchwabenCode.QuickIO.Transfer
                     // An empty file still reports its (complete) progress once.
                     observer.OnFileCopyProgress(new QuickIOTransferFileCopyProgressEventArgs(sourcePath, targetPath, 0, total));
                 }
-
-                try
-                {
-                    File.SetLastWriteTimeUtc(targetPath, File.GetLastWriteTimeUtc(sourcePath));
-                }
-                catch (Exception)
-                {
-                    // The time stamp is a courtesy (as File.Copy keeps it); the content is copied.
-                }
                 return null;
             }
             finally
@@ -159,12 +146,6 @@ namespace SchwabenCode.QuickIO.Transfer
                 // Nothing more can be done; the next attempt recreates the file.
             }
             output = null;
-        }
-
-        private static bool IsSameFile(string sourcePath, string targetPath)
-        {
-            var comparison = Path.DirectorySeparatorChar == '\\' ? StringComparison.OrdinalIgnoreCase : StringComparison.Ordinal;
-            return string.Equals(Path.GetFullPath(sourcePath), Path.GetFullPath(targetPath), comparison);
         }
     }
 }

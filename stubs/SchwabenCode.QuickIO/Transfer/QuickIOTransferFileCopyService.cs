@@ -47,23 +47,23 @@ namespace SchwabenCode.QuickIO.Transfer
         /// </summary>
         public void Start()
         {
-            Exception folderError = null;
+            var folderError = false;
             try
             {
                 Directory.CreateDirectory(targetFullName);
             }
-            catch (Exception ex)
+            catch (Exception)
             {
-                folderError = ex;
-                Observer.OnDirectoryCreationError(new QuickIOTransferDirectoryCreationErrorEventArgs(targetFullName, ex));
+                folderError = true;
+                Observer.OnDirectoryCreationError(new QuickIOTransferDirectoryCreationErrorEventArgs(targetFullName));
             }
 
             foreach (var file in sourceFileInfos)
             {
                 var targetPath = Path.Combine(targetFullName, file.Name);
-                if (folderError != null)
+                if (folderError)
                 {
-                    Observer.OnFileCopyError(new QuickIOTransferFileCopyErrorEventArgs(file.FullName, targetPath, folderError));
+                    Observer.OnFileCopyError(new QuickIOTransferFileCopyErrorEventArgs(file.FullName, targetPath));
                     continue;
                 }
                 QuickIOTransferFileCopier.Copy(Observer, e => FileCopyFinished?.Invoke(this, e), file.FullName, targetPath, retryCount, overwrite);

@@ -20,13 +20,10 @@ namespace SchwabenCode.QuickIO.Transfer.Events
 
     public class QuickIOTransferFileCopyStartedEventArgs : QuickIOTransferFileEventArgs
     {
-        public QuickIOTransferFileCopyStartedEventArgs(string sourcePath, string targetPath, ulong totalBytes)
+        public QuickIOTransferFileCopyStartedEventArgs(string sourcePath, string targetPath)
             : base(sourcePath, targetPath)
         {
-            TotalBytes = totalBytes;
         }
-
-        public ulong TotalBytes { get; }
     }
 
     public class QuickIOTransferFileCopyProgressEventArgs : QuickIOTransferFileEventArgs
@@ -71,27 +68,20 @@ namespace SchwabenCode.QuickIO.Transfer.Events
 
     public class QuickIOTransferFileCopyErrorEventArgs : QuickIOTransferFileEventArgs
     {
-        public QuickIOTransferFileCopyErrorEventArgs(string sourcePath, string targetPath, Exception exception)
+        public QuickIOTransferFileCopyErrorEventArgs(string sourcePath, string targetPath)
             : base(sourcePath, targetPath)
         {
-            Exception = exception;
         }
-
-        /// <summary>The error of the last attempt.</summary>
-        public Exception Exception { get; }
     }
 
     public class QuickIOTransferDirectoryCreationErrorEventArgs : EventArgs
     {
-        public QuickIOTransferDirectoryCreationErrorEventArgs(string targetPath, Exception exception)
+        public QuickIOTransferDirectoryCreationErrorEventArgs(string targetPath)
         {
             TargetPath = targetPath;
-            Exception = exception;
         }
 
         /// <summary>Full path of the folder that could not be created.</summary>
         public string TargetPath { get; }
-
-        public Exception Exception { get; }
     }
 }

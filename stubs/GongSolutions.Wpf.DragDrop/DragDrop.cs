@@ -27,11 +27,6 @@ namespace GongSolutions.Wpf.DragDrop
         public static readonly DependencyProperty DropHandlerProperty = DependencyProperty.RegisterAttached(
             "DropHandler", typeof(IDropTarget), typeof(DragDrop), new PropertyMetadata(null));
 
-        /// <summary>Accepted for XAML that sets it; the stand-in has no drag-handler interface, so a drag
-        /// always carries the item(s) under the mouse.</summary>
-        public static readonly DependencyProperty DragHandlerProperty = DependencyProperty.RegisterAttached(
-            "DragHandler", typeof(object), typeof(DragDrop), new PropertyMetadata(null));
-
         // One mouse, so one pending drag at a time.
         private static UIElement dragSource;
         private static object clickedItem;
@@ -51,10 +46,6 @@ namespace GongSolutions.Wpf.DragDrop
         public static IDropTarget GetDropHandler(UIElement target) => (IDropTarget)target.GetValue(DropHandlerProperty);
 
         public static void SetDropHandler(UIElement target, IDropTarget value) => target.SetValue(DropHandlerProperty, value);
-
-        public static object GetDragHandler(UIElement target) => target.GetValue(DragHandlerProperty);
-
-        public static void SetDragHandler(UIElement target, object value) => target.SetValue(DragHandlerProperty, value);
 
         private static void OnIsDragSourceChanged(DependencyObject d, DependencyPropertyChangedEventArgs e)
         {

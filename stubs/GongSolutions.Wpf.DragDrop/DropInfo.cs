@@ -1,7 +1,6 @@
 // Stand-in for gong-wpf-dragdrop (GongSolutions.Wpf.DragDrop 2.x shape, not served here): the drop target
 // interface and the description of a drag over / drop on a target.
 using System;
-using System.Collections;
 using System.Windows;
 using System.Windows.Controls;
 using GongSolutions.Wpf.DragDrop.Utilities;
@@ -25,22 +24,12 @@ namespace GongSolutions.Wpf.DragDrop
         /// <summary>The data item under the mouse when the target is an items control, else null.</summary>
         object TargetItem { get; }
 
-        /// <summary>The adorner type to show on the target (DropTargetAdorners.Highlight/Insert), or null.</summary>
+        /// <summary>The adorner type to show on the target (DropTargetAdorners.Highlight), or null.</summary>
         Type DropTargetAdorner { get; set; }
 
         DragDropEffects Effects { get; set; }
 
         DragDropKeyStates KeyStates { get; }
-
-        IDataObject DataObject { get; }
-
-        UIElement VisualTarget { get; }
-
-        /// <summary>Where in the target's items a dropped item would go.</summary>
-        int InsertIndex { get; }
-
-        /// <summary>The target items control's items (ItemsSource, else Items), else null.</summary>
-        IEnumerable TargetCollection { get; }
     }
 
     public class DropInfo : IDropInfo
@@ -48,25 +37,15 @@ namespace GongSolutions.Wpf.DragDrop
         /// <summary>Describes the drag event e over visualTarget carrying data.</summary>
         public DropInfo(UIElement visualTarget, DragEventArgs e, object data)
         {
-            VisualTarget = visualTarget;
             Data = data;
-            DataObject = e.Data;
             KeyStates = e.KeyStates;
             if (visualTarget is ItemsControl itemsControl)
             {
-                TargetCollection = itemsControl.ItemsSource ?? itemsControl.Items;
-                InsertIndex = itemsControl.Items.Count;
                 var source = e.OriginalSource as DependencyObject;
                 VisualTargetItem = source == null ? null : itemsControl.GetItemContainer(source);
                 if (VisualTargetItem != null)
                 {
                     TargetItem = itemsControl.GetItemAt(source);
-                    InsertAfter = e.GetPosition(VisualTargetItem).Y > VisualTargetItem.RenderSize.Height / 2;
-                    var index = itemsControl.ItemContainerGenerator.IndexFromContainer(VisualTargetItem);
-                    if (index >= 0)
-                    {
-                        InsertIndex = InsertAfter ? index + 1 : index;
-                    }
                 }
             }
         }
@@ -81,18 +60,7 @@ namespace GongSolutions.Wpf.DragDrop
 
         public DragDropKeyStates KeyStates { get; }
 
-        public IDataObject DataObject { get; }
-
-        public UIElement VisualTarget { get; }
-
-        public int InsertIndex { get; }
-
-        public IEnumerable TargetCollection { get; }
-
         /// <summary>The item container under the mouse, or null.</summary>
         public UIElement VisualTargetItem { get; }
-
-        /// <summary>True when the mouse is over the lower half of VisualTargetItem.</summary>
-        internal bool InsertAfter { get; }
     }
 }

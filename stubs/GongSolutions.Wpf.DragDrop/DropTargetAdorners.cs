@@ -1,5 +1,5 @@
-// Stand-in for gong-wpf-dragdrop (GongSolutions.Wpf.DragDrop, not served here): the adorners a drop target
-// can ask for, a rectangle around the target item and a line where an item would be inserted.
+// Stand-in for gong-wpf-dragdrop (GongSolutions.Wpf.DragDrop, not served here): the adorner a drop target
+// can ask for, a rectangle around the target item.
 using System;
 using System.Windows;
 using System.Windows.Documents;
@@ -10,8 +10,6 @@ namespace GongSolutions.Wpf.DragDrop
     public static class DropTargetAdorners
     {
         public static Type Highlight => typeof(DropTargetHighlightAdorner);
-
-        public static Type Insert => typeof(DropTargetInsertionAdorner);
     }
 
     /// <summary>Base of the drop adorners: drawn over the drop target, never hit by the mouse.</summary>
@@ -58,24 +56,6 @@ namespace GongSolutions.Wpf.DragDrop
             {
                 drawingContext.DrawRectangle(null, Pen, bounds);
             }
-        }
-    }
-
-    public class DropTargetInsertionAdorner : DropTargetAdorner
-    {
-        public DropTargetInsertionAdorner(UIElement adornedElement, DropInfo dropInfo) : base(adornedElement, dropInfo)
-        {
-        }
-
-        protected override void OnRender(DrawingContext drawingContext)
-        {
-            if (DropInfo?.VisualTargetItem == null)
-            {
-                return;
-            }
-            var bounds = TargetBounds();
-            var y = DropInfo.InsertAfter ? bounds.Bottom : bounds.Top;
-            drawingContext.DrawLine(Pen, new Point(bounds.Left, y), new Point(bounds.Right, y));
         }
     }
 }

@@ -1,6 +1,5 @@
 // Stand-in for MahApps.Metro.SimpleChildWindow (not served here): ChildWindowManager, showing a ChildWindow
 // as the content of a small window owned by (and centred on) the given window.
-using System.ComponentModel;
 using System.Threading.Tasks;
 using System.Windows;
 using System.Windows.Controls;
@@ -13,8 +12,8 @@ namespace MahApps.Metro.SimpleChildWindow
     {
         /// <summary>
         /// Shows the dialog and returns a task that completes when it has closed, by
-        /// ChildWindow.Close(), IsOpen = false, Escape (CloseByEscape) or the host's close box
-        /// (ShowCloseButton). Must be called on the UI thread.
+        /// ChildWindow.Close(), Escape or the host's close box. The owner window is disabled while
+        /// it is open. Must be called on the UI thread.
         /// </summary>
         public static Task ShowChildWindowAsync(this Window window, ChildWindow dialog)
         {
@@ -36,24 +35,16 @@ namespace MahApps.Metro.SimpleChildWindow
             host.SetResourceReference(Control.BackgroundProperty, "MahApps.Brushes.ThemeBackground");
             host.SetResourceReference(Control.ForegroundProperty, "MahApps.Brushes.ThemeForeground");
 
-            var closingByCode = false;
-            host.Closing += (s, e) =>
-            {
-                if (!closingByCode && !dialog.ShowCloseButton)
-                {
-                    e.Cancel = true;
-                }
-            };
             host.PreviewKeyDown += (s, e) =>
             {
-                if (e.Key == Key.Escape && dialog.CloseByEscape)
+                if (e.Key == Key.Escape)
                 {
                     e.Handled = true;
                     dialog.Close();
                 }
             };
 
-            var disabledOwner = owner != null && dialog.IsModal && owner.IsEnabled ? owner : null;
+            var disabledOwner = owner != null && owner.IsEnabled ? owner : null;
             host.Closed += (s, e) =>
             {
                 host.Content = null;
@@ -62,16 +53,11 @@ namespace MahApps.Metro.SimpleChildWindow
                     disabledOwner.IsEnabled = true;
                     disabledOwner.Activate();
                 }
-                dialog.OnClosed();
+                dialog.CloseHost = null;
                 done.TrySetResult(null);
             };
 
-            dialog.CloseHost = () =>
-            {
-                closingByCode = true;
-                host.Close();
-            };
-            dialog.SetCurrentValue(ChildWindow.IsOpenProperty, true);
+            dialog.CloseHost = host.Close;
             host.Content = dialog;
             if (disabledOwner != null)
             {

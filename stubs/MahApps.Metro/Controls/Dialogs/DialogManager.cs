@@ -100,14 +100,9 @@ namespace MahApps.Metro.Controls.Dialogs
             {
                 AddButton(settings.NegativeButtonText, MessageDialogResult.Negative);
             }
-            if (style == MessageDialogStyle.AffirmativeAndNegativeAndSingleAuxiliary
-                || style == MessageDialogStyle.AffirmativeAndNegativeAndDoubleAuxiliary)
+            if (style == MessageDialogStyle.AffirmativeAndNegativeAndSingleAuxiliary)
             {
                 AddButton(settings.FirstAuxiliaryButtonText, MessageDialogResult.FirstAuxiliary);
-            }
-            if (style == MessageDialogStyle.AffirmativeAndNegativeAndDoubleAuxiliary)
-            {
-                AddButton(settings.SecondAuxiliaryButtonText, MessageDialogResult.SecondAuxiliary);
             }
             focused.IsDefault = true;
 

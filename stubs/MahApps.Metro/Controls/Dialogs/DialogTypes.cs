@@ -9,8 +9,7 @@ namespace MahApps.Metro.Controls.Dialogs
         Canceled = -1,
         Negative = 0,
         Affirmative = 1,
-        FirstAuxiliary,
-        SecondAuxiliary
+        FirstAuxiliary
     }
 
     /// <summary>Which buttons a message dialog shows.</summary>
@@ -18,8 +17,7 @@ namespace MahApps.Metro.Controls.Dialogs
     {
         Affirmative = 0,
         AffirmativeAndNegative = 1,
-        AffirmativeAndNegativeAndSingleAuxiliary = 2,
-        AffirmativeAndNegativeAndDoubleAuxiliary = 3
+        AffirmativeAndNegativeAndSingleAuxiliary = 2
     }
 
     public class MetroDialogSettings
@@ -29,8 +27,6 @@ namespace MahApps.Metro.Controls.Dialogs
         public string NegativeButtonText { get; set; } = "Cancel";
 
         public string FirstAuxiliaryButtonText { get; set; }
-
-        public string SecondAuxiliaryButtonText { get; set; }
 
         /// <summary>The button that is focused and pressed by Enter.</summary>
         public MessageDialogResult DefaultButtonFocus { get; set; } = MessageDialogResult.Affirmative;

@@ -77,8 +77,7 @@ namespace Caliburn.Micro
                     found.Add(element);
                 }
 
-                if (node.ReadLocalValue(View.ModelProperty) == DependencyProperty.UnsetValue
-                    && node.ReadLocalValue(Bind.ModelProperty) == DependencyProperty.UnsetValue)
+                if (node.ReadLocalValue(View.ModelProperty) == DependencyProperty.UnsetValue)
                 {
                     foreach (var child in Children(node))
                     {
@@ -144,18 +143,17 @@ namespace Caliburn.Micro
 
         private static void ApplyProperty(FrameworkElement element, object viewModel)
         {
-            var property = ResolvePath(viewModel.GetType(), element.Name, out string path);
+            var property = GetProperty(viewModel.GetType(), element.Name);
             if (property == null)
             {
                 return;
             }
 
+            var path = property.Name;
             bool writable = property.GetSetMethod() != null;
             var twoWay = writable ? BindingMode.TwoWay : BindingMode.OneWay;
             switch (element)
             {
-                case PasswordBox _:
-                    return;
                 case TextBox _:
                     SetBinding(element, TextBox.TextProperty, path, twoWay, null, UpdateSourceTrigger.PropertyChanged);
                     return;
@@ -172,7 +170,7 @@ namespace Caliburn.Micro
                     SetBinding(element, RangeBase.ValueProperty, path, range is ProgressBar ? BindingMode.OneWay : twoWay);
                     return;
                 case ItemsControl items:
-                    ApplyItemsControl(items, viewModel, property, path);
+                    ApplyItemsControl(items, viewModel, property);
                     return;
                 case ContentControl content:
                     if (IsPlainType(property.PropertyType))
@@ -203,13 +201,13 @@ namespace Caliburn.Micro
             }
         }
 
-        private static void ApplyItemsControl(ItemsControl items, object viewModel, PropertyInfo property, string path)
+        private static void ApplyItemsControl(ItemsControl items, object viewModel, PropertyInfo property)
         {
             bool isViewSource = typeof(CollectionViewSource).IsAssignableFrom(property.PropertyType)
-                || (path == property.Name && GetValue(property, viewModel) is CollectionViewSource);
-            SetBinding(items, ItemsControl.ItemsSourceProperty, isViewSource ? path + ".View" : path, BindingMode.OneWay);
+                || GetValue(property, viewModel) is CollectionViewSource;
+            SetBinding(items, ItemsControl.ItemsSourceProperty, isViewSource ? property.Name + ".View" : property.Name, BindingMode.OneWay);
 
-            if (items is Selector && path == property.Name)
+            if (items is Selector)
             {
                 var selected = FindSelectedProperty(viewModel.GetType(), property.Name);
                 if (selected != null)
@@ -236,28 +234,7 @@ namespace Caliburn.Micro
             }
         }
 
-        /// <summary>"Device_Name" is the path Device.Name; names match properties case-insensitively.</summary>
-        private static PropertyInfo ResolvePath(Type type, string name, out string path)
-        {
-            PropertyInfo property = null;
-            var parts = new List<string>();
-            foreach (var part in name.Split('_'))
-            {
-                property = part.Length == 0 ? null : GetProperty(type, part);
-                if (property == null)
-                {
-                    path = null;
-                    return null;
-                }
-
-                parts.Add(property.Name);
-                type = property.PropertyType;
-            }
-
-            path = string.Join(".", parts);
-            return property;
-        }
-
+        /// <summary>The property of that name, matched exactly or else case-insensitively.</summary>
         private static PropertyInfo GetProperty(Type type, string name)
         {
             var properties = type.GetProperties(BindingFlags.Public | BindingFlags.Instance)

@@ -1,11 +1,10 @@
-// Stand-in for Caliburn.Micro (not served here): IHandle, IEventAggregator, EventAggregator and the
-// publish extensions (3.x shape: Handle is void, Publish takes a marshal action). No WPF types.
+// Stand-in for Caliburn.Micro (not served here): IHandle, IEventAggregator, EventAggregator and
+// PublishOnUIThread (3.x shape: Handle is void, Publish takes a marshal action). No WPF types.
 using System;
 using System.Collections.Generic;
 using System.Linq;
 using System.Reflection;
 using System.Runtime.ExceptionServices;
-using System.Threading.Tasks;
 
 namespace Caliburn.Micro
 {
@@ -19,9 +18,7 @@ namespace Caliburn.Micro
 
     public interface IEventAggregator
     {
-        bool HandlerExistsFor(Type messageType);
         void Subscribe(object subscriber);
-        void Unsubscribe(object subscriber);
 
         /// <summary>
         /// Publishes a message; <paramref name="marshal"/> gets one action that delivers the message
@@ -34,14 +31,6 @@ namespace Caliburn.Micro
     public class EventAggregator : IEventAggregator
     {
         private readonly List<Subscription> subscriptions = new List<Subscription>();
-
-        public bool HandlerExistsFor(Type messageType)
-        {
-            lock (subscriptions)
-            {
-                return subscriptions.Any(s => s.IsAlive && s.Handles(messageType));
-            }
-        }
 
         public void Subscribe(object subscriber)
         {
@@ -58,19 +47,6 @@ namespace Caliburn.Micro
                 }
 
                 subscriptions.Add(new Subscription(subscriber));
-            }
-        }
-
-        public void Unsubscribe(object subscriber)
-        {
-            if (subscriber == null)
-            {
-                throw new ArgumentNullException(nameof(subscriber));
-            }
-
-            lock (subscriptions)
-            {
-                subscriptions.RemoveAll(s => s.Matches(subscriber));
             }
         }
 
@@ -123,11 +99,7 @@ namespace Caliburn.Micro
                 }
             }
 
-            public bool IsAlive => reference.IsAlive;
-
             public bool Matches(object subscriber) => ReferenceEquals(reference.Target, subscriber);
-
-            public bool Handles(Type messageType) => handlers.Keys.Any(t => t.IsAssignableFrom(messageType));
 
             /// <summary>Returns false when the subscriber has been collected.</summary>
             public bool Deliver(object message, Type messageType)
@@ -165,11 +137,5 @@ namespace Caliburn.Micro
         /// <summary>Delivers the message on the UI thread (directly when there is no dispatcher).</summary>
         public static void PublishOnUIThread(this IEventAggregator eventAggregator, object message)
             => eventAggregator.Publish(message, action => action.OnUIThread());
-
-        public static void PublishOnCurrentThread(this IEventAggregator eventAggregator, object message)
-            => eventAggregator.Publish(message, action => action());
-
-        public static void PublishOnBackgroundThread(this IEventAggregator eventAggregator, object message)
-            => eventAggregator.Publish(message, action => Task.Factory.StartNew(action));
     }
 }

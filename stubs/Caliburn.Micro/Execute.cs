@@ -1,6 +1,6 @@
 // Stand-in for Caliburn.Micro (not served here): Execute, running actions on the UI thread
 // (3.x shape). Uses only WindowsBase's Dispatcher, through BeginInvoke(priority, delegate), which Mono's
-// WindowsBase also has; without a captured dispatcher actions run directly.
+// WindowsBase also has; without a captured dispatcher actions run directly. Also Task.AsResult.
 using System;
 using System.Runtime.ExceptionServices;
 using System.Threading;
@@ -20,12 +20,6 @@ namespace Caliburn.Micro
         public static void InitializeWithDispatcher()
         {
             dispatcher = Dispatcher.CurrentDispatcher;
-        }
-
-        /// <summary>Forgets the dispatcher; actions then run on the calling thread.</summary>
-        public static void ResetWithoutDispatcher()
-        {
-            dispatcher = null;
         }
 
         /// <summary>Runs the action on the UI thread and waits for it.</summary>
@@ -70,20 +64,6 @@ namespace Caliburn.Micro
             }
         }
 
-        /// <summary>Queues the action on the UI thread without waiting.</summary>
-        public static void BeginOnUIThread(this Action action)
-        {
-            var current = dispatcher;
-            if (current == null)
-            {
-                action();
-            }
-            else
-            {
-                current.BeginInvoke(DispatcherPriority.Normal, action);
-            }
-        }
-
         /// <summary>Runs the action on the UI thread; the task completes after it ran.</summary>
         public static Task OnUIThreadAsync(this Action action)
         {
@@ -113,5 +93,11 @@ namespace Caliburn.Micro
 
             return completion.Task;
         }
+    }
+
+    public static class TaskExtensions
+    {
+        /// <summary>Only the call shape of Caliburn's AsResult: nothing here runs results, so the task is returned as it is.</summary>
+        public static Task<TResult> AsResult<TResult>(this Task<TResult> task) => task;
     }
 }

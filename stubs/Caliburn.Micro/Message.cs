@@ -136,7 +136,6 @@ namespace Caliburn.Micro
             var name = element is ButtonBase || element is MenuItem ? "Click"
                 : element is Selector ? "SelectionChanged"
                 : element is TextBoxBase ? "TextChanged"
-                : element is PasswordBox ? "PasswordChanged"
                 : null;
             return name == null ? null : element.GetType().GetEvent(name);
         }

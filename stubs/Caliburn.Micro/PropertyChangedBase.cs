@@ -14,15 +14,12 @@ namespace Caliburn.Micro
     {
         public event PropertyChangedEventHandler PropertyChanged;
 
-        /// <summary>False suppresses change notifications.</summary>
-        public bool IsNotifying { get; set; } = true;
-
         /// <summary>Raises PropertyChanged for every property ("").</summary>
         public void Refresh() => NotifyOfPropertyChange(string.Empty);
 
         public virtual void NotifyOfPropertyChange([CallerMemberName] string propertyName = null)
         {
-            if (!IsNotifying || PropertyChanged == null)
+            if (PropertyChanged == null)
             {
                 return;
             }

@@ -23,11 +23,6 @@ namespace Caliburn.Micro
         void Deactivate(bool close);
     }
 
-    public interface IGuardClose
-    {
-        void CanClose(Action<bool> callback);
-    }
-
     public interface IClose
     {
         void TryClose(bool? dialogResult = null);
@@ -43,14 +38,8 @@ namespace Caliburn.Micro
         object Parent { get; set; }
     }
 
-    public interface IScreen : IHaveDisplayName, IActivate, IDeactivate, IGuardClose, IClose, INotifyPropertyChanged
+    public interface IScreen : IHaveDisplayName, IActivate, IDeactivate, IClose, INotifyPropertyChanged
     {
-    }
-
-    /// <summary>Implemented by conductors so that a child's TryClose can ask its parent to close it.</summary>
-    internal interface IClosesItems
-    {
-        void CloseItem(object item);
     }
 
     /// <summary>Keeps the views attached to a model, one per context.</summary>
@@ -65,7 +54,6 @@ namespace Caliburn.Micro
         public void AttachView(object view, object context = null)
         {
             views[context ?? DefaultContext] = view;
-            OnViewAttached(view, context);
         }
 
         public object GetView(object context = null)
@@ -75,15 +63,9 @@ namespace Caliburn.Micro
             return view;
         }
 
-        protected virtual void OnViewAttached(object view, object context) { }
-
         protected virtual void OnViewLoaded(object view) { }
 
-        protected virtual void OnViewReady(object view) { }
-
         internal void RaiseViewLoaded(object view) => OnViewLoaded(view);
-
-        internal void RaiseViewReady(object view) => OnViewReady(view);
     }
 
     public class Screen : ViewAware, IScreen, IChild
@@ -154,30 +136,15 @@ namespace Caliburn.Micro
 
         protected virtual void OnDeactivate(bool close) { }
 
-        public virtual void CanClose(Action<bool> callback) => callback(true);
-
-        /// <summary>
-        /// Closes what hosts this screen: the parent conductor if there is one, else the view that
-        /// registered a close action when it was attached (e.g. its window).
-        /// </summary>
+        /// <summary>Closes the view that registered a close action when it was attached (e.g. its window).</summary>
         public virtual void TryClose(bool? dialogResult = null)
         {
-            Execute.OnUIThread(() =>
-            {
-                if (Parent is IClosesItems conductor)
-                {
-                    conductor.CloseItem(this);
-                }
-                else
-                {
-                    CloseAction?.Invoke(dialogResult);
-                }
-            });
+            Execute.OnUIThread(() => CloseAction?.Invoke(dialogResult));
         }
     }
 
     /// <summary>Conducts one item at a time; activating the conductor activates its item.</summary>
-    public class Conductor<T> : Screen, IClosesItems where T : class
+    public class Conductor<T> : Screen where T : class
     {
         private T activeItem;
 
@@ -199,77 +166,13 @@ namespace Caliburn.Micro
                 return;
             }
 
-            CloseActive(() => ChangeActiveItem(item));
-        }
-
-        public virtual void DeactivateItem(T item, bool close)
-        {
-            if (item == null || !ReferenceEquals(item, activeItem))
-            {
-                return;
-            }
-
-            if (close)
-            {
-                CloseActive(() => ChangeActiveItem(null));
-            }
-            else
-            {
-                (item as IDeactivate)?.Deactivate(false);
-            }
-        }
-
-        public override void CanClose(Action<bool> callback)
-        {
-            if (activeItem is IGuardClose guard)
-            {
-                guard.CanClose(callback);
-            }
-            else
-            {
-                callback(true);
-            }
+            (activeItem as IDeactivate)?.Deactivate(true);
+            ChangeActiveItem(item);
         }
 
         protected override void OnActivate() => (activeItem as IActivate)?.Activate();
 
         protected override void OnDeactivate(bool close) => (activeItem as IDeactivate)?.Deactivate(close);
-
-        void IClosesItems.CloseItem(object item)
-        {
-            if (item is T typed)
-            {
-                DeactivateItem(typed, true);
-            }
-        }
-
-        private void CloseActive(Action then)
-        {
-            var previous = activeItem;
-            if (previous == null)
-            {
-                then();
-                return;
-            }
-
-            Action<bool> closeIfAllowed = canClose =>
-            {
-                if (canClose && ReferenceEquals(previous, activeItem))
-                {
-                    (previous as IDeactivate)?.Deactivate(true);
-                    then();
-                }
-            };
-
-            if (previous is IGuardClose guard)
-            {
-                guard.CanClose(closeIfAllowed);
-            }
-            else
-            {
-                closeIfAllowed(true);
-            }
-        }
 
         private void ChangeActiveItem(T item)
         {

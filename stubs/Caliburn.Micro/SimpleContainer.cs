@@ -16,9 +16,6 @@ namespace Caliburn.Micro
     {
         private readonly List<Registration> registrations = new List<Registration>();
 
-        public void RegisterInstance(Type service, string key, object implementation)
-            => RegisterHandler(service, key, container => implementation);
-
         public void RegisterPerRequest(Type service, string key, Type implementation)
             => RegisterHandler(service, key, container => container.BuildInstance(implementation));
 
@@ -48,8 +45,6 @@ namespace Caliburn.Micro
             }
         }
 
-        public bool HasHandler(Type service, string key) => Find(service, key) != null;
-
         public SimpleContainer Singleton<TImplementation>(string key = null)
         {
             RegisterSingleton(typeof(TImplementation), key, typeof(TImplementation));
@@ -65,18 +60,6 @@ namespace Caliburn.Micro
         public SimpleContainer PerRequest<TImplementation>(string key = null)
         {
             RegisterPerRequest(typeof(TImplementation), key, typeof(TImplementation));
-            return this;
-        }
-
-        public SimpleContainer PerRequest<TService, TImplementation>(string key = null) where TImplementation : TService
-        {
-            RegisterPerRequest(typeof(TService), key, typeof(TImplementation));
-            return this;
-        }
-
-        public SimpleContainer Instance<TService>(TService instance)
-        {
-            RegisterInstance(typeof(TService), null, instance);
             return this;
         }
 
@@ -106,7 +89,7 @@ namespace Caliburn.Micro
                 .Where(p => p.CanWrite && p.GetSetMethod() != null && p.GetIndexParameters().Length == 0);
             foreach (var property in properties)
             {
-                if (HasHandler(property.PropertyType, null))
+                if (Find(property.PropertyType, null) != null)
                 {
                     property.SetValue(instance, GetInstance(property.PropertyType, null), null);
                 }

@@ -1,4 +1,4 @@
-// Stand-in for Caliburn.Micro (not served here): the View and Bind attached properties (WPF) and the
+// Stand-in for Caliburn.Micro (not served here): the View.Model attached property (WPF) and the
 // XML namespace http://www.caliburnproject.org (prefix cal) that views use.
 using System.Diagnostics;
 using System.Windows;
@@ -12,38 +12,22 @@ namespace Caliburn.Micro
 {
     /// <summary>
     /// View.Model shows a model in a ContentControl, ContentPresenter or Border through its located
-    /// view (bound by <see cref="ViewModelBinder"/>); View.Context picks an alternative view.
+    /// view (bound by <see cref="ViewModelBinder"/>).
     /// </summary>
     public static class View
     {
         public static readonly DependencyProperty ModelProperty = DependencyProperty.RegisterAttached(
             "Model", typeof(object), typeof(View), new PropertyMetadata(null, OnModelChanged));
 
-        public static readonly DependencyProperty ContextProperty = DependencyProperty.RegisterAttached(
-            "Context", typeof(object), typeof(View), new PropertyMetadata(null, OnContextChanged));
-
         public static object GetModel(DependencyObject d) => d.GetValue(ModelProperty);
 
         public static void SetModel(DependencyObject d, object value) => d.SetValue(ModelProperty, value);
-
-        public static object GetContext(DependencyObject d) => d.GetValue(ContextProperty);
-
-        public static void SetContext(DependencyObject d, object value) => d.SetValue(ContextProperty, value);
 
         private static void OnModelChanged(DependencyObject d, DependencyPropertyChangedEventArgs e)
         {
             if (!ReferenceEquals(e.OldValue, e.NewValue))
             {
                 Show(d, e.NewValue);
-            }
-        }
-
-        private static void OnContextChanged(DependencyObject d, DependencyPropertyChangedEventArgs e)
-        {
-            var model = GetModel(d);
-            if (model != null && !Equals(e.OldValue, e.NewValue))
-            {
-                Show(d, model);
             }
         }
 
@@ -60,16 +44,15 @@ namespace Caliburn.Micro
                 return;
             }
 
-            var context = GetContext(host);
-            if (!(model is IViewAware) && ViewLocator.LocateTypeForModelType(model.GetType(), host, context) == null)
+            if (!(model is IViewAware) && ViewLocator.LocateTypeForModelType(model.GetType(), host, null) == null)
             {
                 // A plain object without a view is shown as content (data templates apply).
                 SetContent(host, model);
                 return;
             }
 
-            var view = ViewLocator.LocateForModel(model, host, context);
-            ViewModelBinder.Bind(model, view, context);
+            var view = ViewLocator.LocateForModel(model, host, null);
+            ViewModelBinder.Bind(model, view, null);
             SetContent(host, view);
         }
 
@@ -90,27 +73,6 @@ namespace Caliburn.Micro
                     Trace.TraceWarning("View.Model: {0} cannot hold content.", host.GetType());
                     break;
             }
-        }
-    }
-
-    /// <summary>Bind.Model binds an existing view (its x:Name conventions) to a model without locating a view.</summary>
-    public static class Bind
-    {
-        public static readonly DependencyProperty ModelProperty = DependencyProperty.RegisterAttached(
-            "Model", typeof(object), typeof(Bind), new PropertyMetadata(null, OnModelChanged));
-
-        public static object GetModel(DependencyObject d) => d.GetValue(ModelProperty);
-
-        public static void SetModel(DependencyObject d, object value) => d.SetValue(ModelProperty, value);
-
-        private static void OnModelChanged(DependencyObject d, DependencyPropertyChangedEventArgs e)
-        {
-            if (Execute.InDesignMode || e.NewValue == null || ReferenceEquals(e.OldValue, e.NewValue))
-            {
-                return;
-            }
-
-            ViewModelBinder.Bind(e.NewValue, d, null);
         }
     }
 }

@@ -1,9 +1,7 @@
 // Stand-in for Caliburn.Micro (not served here): ViewModelBinder (WPF), joining a view to its model:
 // DataContext, view attachment, load notifications, close action and the x:Name conventions.
 using System;
-using System.Reflection;
 using System.Windows;
-using System.Windows.Threading;
 
 namespace Caliburn.Micro
 {
@@ -42,11 +40,7 @@ namespace Caliburn.Micro
 
                 if (element != null)
                 {
-                    WhenLoaded(element, () =>
-                    {
-                        hooks.RaiseViewLoaded(view);
-                        element.Dispatcher.BeginInvoke(DispatcherPriority.Loaded, new Action(() => hooks.RaiseViewReady(view)));
-                    });
+                    WhenLoaded(element, () => hooks.RaiseViewLoaded(view));
                 }
             }
 
@@ -71,10 +65,7 @@ namespace Caliburn.Micro
             element.Loaded += handler;
         }
 
-        /// <summary>
-        /// A window is closed (with its DialogResult when shown modally); another view with a public
-        /// Close method (e.g. a child window) is closed through it.
-        /// </summary>
+        /// <summary>A window is closed (with its DialogResult when shown modally); other views have no close action.</summary>
         internal static Action<bool?> GetCloseAction(DependencyObject view)
         {
             if (view is Window window)
@@ -82,18 +73,7 @@ namespace Caliburn.Micro
                 return dialogResult => CloseWindow(window, dialogResult);
             }
 
-            var close = Array.Find(view.GetType().GetMethods(BindingFlags.Public | BindingFlags.Instance),
-                m => m.Name == "Close" && Array.TrueForAll(m.GetParameters(), p => p.IsOptional));
-            if (close == null)
-            {
-                return null;
-            }
-
-            return dialogResult =>
-            {
-                var args = Array.ConvertAll(close.GetParameters(), p => p.HasDefaultValue ? p.DefaultValue : null);
-                close.Invoke(view, args);
-            };
+            return null;
         }
 
         internal static void CloseWindow(Window window, bool? dialogResult)

@@ -1,8 +1,6 @@
 // Stand-in for Caliburn.Micro (not served here): WindowManager (WPF), showing a model in a window.
 using System;
 using System.Collections.Generic;
-using System.ComponentModel;
-using System.Globalization;
 using System.Linq;
 using System.Windows;
 using System.Windows.Data;
@@ -22,8 +20,8 @@ namespace Caliburn.Micro
         }
 
         /// <summary>
-        /// Locates and binds the model's view, wraps it in a window when it is not one, applies the
-        /// settings, activates the model and joins the window's closing to the model's lifetime.
+        /// Locates and binds the model's view, wraps it in a window when it is not one, activates the
+        /// model and deactivates it when the window has closed. Settings are ignored: no caller passes any.
         /// </summary>
         protected virtual Window CreateWindow(object rootModel, object context, IDictionary<string, object> settings)
         {
@@ -57,8 +55,6 @@ namespace Caliburn.Micro
                 window.WindowStartupLocation = WindowStartupLocation.CenterScreen;
             }
 
-            ApplySettings(window, settings);
-
             new WindowConductor(rootModel, window);
             (rootModel as IActivate)?.Activate();
             return window;
@@ -77,42 +73,12 @@ namespace Caliburn.Micro
             return owner != null && owner != window && owner.IsVisible ? owner : null;
         }
 
-        /// <summary>Sets the window properties named by the settings' keys.</summary>
-        protected virtual void ApplySettings(Window window, IDictionary<string, object> settings)
-        {
-            if (settings == null)
-            {
-                return;
-            }
-
-            foreach (var pair in settings)
-            {
-                var property = window.GetType().GetProperties().FirstOrDefault(p => p.Name == pair.Key && p.GetSetMethod() != null);
-                if (property == null)
-                {
-                    continue;
-                }
-
-                var value = pair.Value;
-                if (value != null && !property.PropertyType.IsInstanceOfType(value))
-                {
-                    var converter = TypeDescriptor.GetConverter(property.PropertyType);
-                    value = converter.CanConvertFrom(value.GetType())
-                        ? converter.ConvertFrom(null, CultureInfo.InvariantCulture, value)
-                        : Convert.ChangeType(value, property.PropertyType, CultureInfo.InvariantCulture);
-                }
-
-                property.SetValue(window, value, null);
-            }
-        }
-
-        /// <summary>Asks the model before the window closes and deactivates it when it has closed.</summary>
+        /// <summary>Deactivates the model when its window has closed.</summary>
         private sealed class WindowConductor
         {
             private readonly object model;
             private readonly Window window;
             private readonly Action<bool?> closeAction;
-            private bool closeConfirmed;
 
             public WindowConductor(object model, Window window)
             {
@@ -125,45 +91,11 @@ namespace Caliburn.Micro
                     hooks.CloseAction = closeAction;
                 }
 
-                window.Closing += OnClosing;
                 window.Closed += OnClosed;
-            }
-
-            private void OnClosing(object sender, CancelEventArgs e)
-            {
-                if (e.Cancel || closeConfirmed || !(model is IGuardClose guard))
-                {
-                    return;
-                }
-
-                bool answered = false;
-                bool allowed = false;
-                bool running = true;
-                guard.CanClose(canClose =>
-                {
-                    if (running)
-                    {
-                        answered = true;
-                        allowed = canClose;
-                    }
-                    else if (canClose)
-                    {
-                        // The answer came later: close again, this time without asking.
-                        window.Dispatcher.BeginInvoke(new Action(() =>
-                        {
-                            closeConfirmed = true;
-                            window.Close();
-                        }));
-                    }
-                });
-                running = false;
-
-                e.Cancel = !(answered && allowed);
             }
 
             private void OnClosed(object sender, EventArgs e)
             {
-                window.Closing -= OnClosing;
                 window.Closed -= OnClosed;
                 (model as IDeactivate)?.Deactivate(true);
                 if (model is ViewAware hooks && hooks.CloseAction == closeAction)

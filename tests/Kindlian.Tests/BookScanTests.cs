@@ -15,6 +15,7 @@ using Xunit;
 
 namespace Kindlian.Tests
 {
+    [Trait("Category", "Database")]
     public class BookScanTests
     {
         // about 6 KB of UTF-8 with markup: two text records, Cyrillic letters across the record boundary

@@ -76,6 +76,7 @@ namespace Kindlian.Tests
         }
 
         [Fact]
+        [Trait("Category", "Database")]
         public async Task TheChosenPictureIsDownloadedIntoTheLibraryImagesAndBecomesTheEditedCover()
         {
             using (var library = new TestLibrary())

@@ -37,6 +37,7 @@ namespace Kindlian.Tests
         }
 
         [Fact]
+        [Trait("Category", "Database")]
         public void ACopiedFileLandsInTheBooksFolderWithItsSdrAndIsRecordedWithTheKindleHash()
         {
             using (var library = new TestLibrary())
@@ -58,6 +59,7 @@ namespace Kindlian.Tests
         }
 
         [Fact]
+        [Trait("Category", "Database")]
         public void ADeviceFileIsImportedOnceAndTheSameBookIsLinkedAfterwards()
         {
             using (var library = new TestLibrary())
@@ -77,6 +79,7 @@ namespace Kindlian.Tests
         }
 
         [Fact]
+        [Trait("Category", "Database")]
         public void FileSizesAreCountedPerTypeWithoutCaseAndTheRestIsOthers()
         {
             using (var library = new TestLibrary())
@@ -103,6 +106,7 @@ namespace Kindlian.Tests
         }
 
         [Fact]
+        [Trait("Category", "Database")]
         public void BookFilesOfAnyCaseAreFoundOutsideSdrFolders()
         {
             using (var library = new TestLibrary())
@@ -118,6 +122,7 @@ namespace Kindlian.Tests
         }
 
         [Fact]
+        [Trait("Category", "Database")]
         public void ADeviceCannotBeRenamedToANameAnotherDeviceHolds()
         {
             using (var library = new TestLibrary())
@@ -139,6 +144,7 @@ namespace Kindlian.Tests
         }
 
         [Fact]
+        [Trait("Category", "Database")]
         public void CollectionsAreImportedWithTheirBooksLinkedByHashWithoutCase()
         {
             using (var library = new TestLibrary())
@@ -165,6 +171,7 @@ namespace Kindlian.Tests
         }
 
         [Fact]
+        [Trait("Category", "Database")]
         public void AMalformedCollectionsFileImportsNothingAfterTheError()
         {
             using (var library = new TestLibrary())
@@ -184,6 +191,7 @@ namespace Kindlian.Tests
         }
 
         [Fact]
+        [Trait("Category", "Database")]
         public void TheSdrFolderFollowsAKfxBook()
         {
             using (var library = new TestLibrary())

@@ -4,6 +4,7 @@ using Xunit;
 
 namespace Kindlian.Tests
 {
+    [Trait("Category", "Database")]
     public class LibraryStartTests
     {
         [Fact]

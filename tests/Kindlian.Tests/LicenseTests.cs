@@ -6,6 +6,7 @@ using Xunit;
 
 namespace Kindlian.Tests
 {
+    [Trait("Category", "Database")]
     public class LicenseTests
     {
         [Fact]

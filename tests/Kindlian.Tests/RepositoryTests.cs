@@ -12,6 +12,7 @@ using Xunit;
 
 namespace Kindlian.Tests
 {
+    [Trait("Category", "Database")]
     public class RepositoryTests
     {
         private class StatisticListener : IHandle<Messages>

@@ -222,6 +222,7 @@ namespace Kindlian.Services
                     book = IoC.Get<IScanService>().ScanFile(target.FullName);
 
                     repository.AddBook(book);
+                    repository.AddBookToDevice(device, null, book, qfile.FullName, false);
 
                 };
 

@@ -129,7 +129,7 @@ namespace Kindlian.Services
                 {
                     // The companion folder is the source path with the book's extension replaced
                     // by ".sdr". For example "C:\x\book.azw" gives "C:\x\book.sdr".
-                    var dirToCopy = source.Replace(ext, ".sdr");
+                    var dirToCopy = Path.ChangeExtension(source, ".sdr");
 
                     if (Directory.Exists(dirToCopy))
                     {
@@ -149,6 +149,7 @@ namespace Kindlian.Services
             }
             catch (Exception ex)
             {
+                ShowMessage.ShowError(ex.Message);
             }
         }
 
@@ -161,7 +162,7 @@ namespace Kindlian.Services
                 {
                     // This uses the same ".sdr" naming as CopyKfxBook, but the folder goes into
                     // targetDir instead of beside a target file.
-                    var dirToCopy = path.Replace(ext, ".sdr");
+                    var dirToCopy = Path.ChangeExtension(path, ".sdr");
 
                     if (Directory.Exists(dirToCopy))
                     {
@@ -180,6 +181,7 @@ namespace Kindlian.Services
             }
             catch (Exception ex)
             {
+                ShowMessage.ShowError(ex.Message);
             }
         }
 

@@ -17,6 +17,7 @@ namespace Kindlian.ViewModels
     {
         private BookViewModel book;
         private string descriptionHtml;
+        private readonly object descriptionLock = new object();
 
         public BookViewModel Book
         {
@@ -47,9 +48,12 @@ namespace Kindlian.ViewModels
             Devices.SortDescriptions.Add(new SortDescription("Name", ListSortDirection.Ascending));
             // Conversion runs off the UI thread. Caliburn's NotifyOfPropertyChange raises the
             // change notification on the UI thread.
+            var description = Description;
             Task.Run(() =>
             {
-                DescriptionHtml = new RtfConverter().ConvertHTMLtoRTF(Description);
+                // A conversion finishing after a newer description was set is dropped.
+                var html = new RtfConverter().ConvertHTMLtoRTF(description);
+                lock (descriptionLock) if (description == Description) DescriptionHtml = html;
             });
 
         }
@@ -101,7 +105,7 @@ namespace Kindlian.ViewModels
         {
             get { return Book.Description; }
             // Every description change starts a fresh background conversion.
-            set { Book.Description = value; NotifyOfPropertyChange(() => Description); Task.Run(() => DescriptionHtml = new RtfConverter().ConvertHTMLtoRTF(Description)); }
+            set { Book.Description = value; NotifyOfPropertyChange(() => Description); Task.Run(() => { var html = new RtfConverter().ConvertHTMLtoRTF(value); lock (descriptionLock) if (value == Description) DescriptionHtml = html; }); }
         }
 
         public string DescriptionHtml

@@ -395,10 +395,11 @@ namespace Kindlian.ViewModels
             var fileList = files.ToList();
             int fileCount = fileList.Count();
 
-            int fileDo = 1;
+            int fileDo = 0;
             foreach (var fileItem in fileList)
             {
                 var file = fileItem;
+                fileDo++;
 
                 try
                 {
@@ -426,7 +427,7 @@ namespace Kindlian.ViewModels
                                 SnackMessage = Kindlian.Strings.Strings.ConvertBook;
                                 var task = converter.ConvertAsync(file);
 
-                                if (converter.Log.Length == 0 && File.Exists(task.Result))
+                                if (File.Exists(task.Result) && converter.Log.Length == 0)
                                 {
                                     var cpath = task.Result;
 
@@ -480,7 +481,6 @@ namespace Kindlian.ViewModels
                 {
                     Kindlian.Core.ShowMessage.ShowError(ex.Message).AsResult();
                 }
-                fileDo++;
             }
             KindlianRepository.Save();
         }
@@ -691,7 +691,7 @@ namespace Kindlian.ViewModels
                     var fileExtension = Path.GetExtension(b.Book.FilePath)?.ToLower();
                     if (fileExtension != null)
                     {
-                        var htmlDirectory = b.Book.FilePath.Replace(fileExtension, Strings.html);
+                        var htmlDirectory = Path.ChangeExtension(b.Book.FilePath, Strings.html);
                         if (QuickIODirectory.Exists(htmlDirectory))
                             QuickIODirectory.Delete(htmlDirectory, true);
                     }
@@ -721,7 +721,7 @@ namespace Kindlian.ViewModels
                         var fileExtension = Path.GetExtension(res.Item2)?.ToLower();
                         if (fileExtension != null)
                         {
-                            var htmlDirectory = res.Item2.Replace(fileExtension, Strings.html);
+                            var htmlDirectory = Path.ChangeExtension(res.Item2, Strings.html);
                             if (QuickIODirectory.Exists(htmlDirectory))
                                 QuickIODirectory.Delete(htmlDirectory, true);
                         }
@@ -904,7 +904,7 @@ namespace Kindlian.ViewModels
 
         public async void EditBook(BookViewModel bookViewModel)
         {
-            var bookInfoVm = BookInfoViewModel as BookInfoViewModel ?? new BookInfoViewModel(bookViewModel);
+            var bookInfoVm = (BookInfoViewModel as BookInfoViewModel)?.Book == bookViewModel ? (BookInfoViewModel)BookInfoViewModel : new BookInfoViewModel(bookViewModel);
             var vm = new BookEditShellViewModel(bookViewModel);
 
             vm.ViewClosingFinished += (o, e) =>

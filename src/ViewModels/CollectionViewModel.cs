@@ -141,6 +141,7 @@ namespace Kindlian.ViewModels
                     // nothing is stored.
                     if (kindlianRepository.CheckUniqueCollectionName(device, vm.Name) == null)
                     {
+                        collection.Name = vm.Name;
                         kindlianRepository.AddCollection(collection, device);
                         kindlianRepository.Save();
                     }

@@ -122,23 +122,23 @@ namespace Kindlian.ViewModels
 
         public void ShowAllBooks()
         {
-            UpdateButtonsState();
             // Position -1 clears the current item, so View_CurrentChanged publishes nothing and
             // the explicit message below decides what is shown.
             LibraryCollections.View.MoveCurrentToPosition(-1);
+            UpdateButtonsState();
             IoC.Get<IEventAggregator>().PublishOnUIThread(new CollectionMessage(Messages.SelectCollection, null));
         }
         public void UncategarizedBooks()
         {
-            UpdateButtonsState();
             LibraryCollections.View.MoveCurrentToPosition(-1);
+            UpdateButtonsState();
             IoC.Get<IEventAggregator>().PublishOnUIThread(new CollectionMessage(Messages.UncategarizedBook, null));
         }
 
         public void ShowAllDownloadedBooks()
         {
-            UpdateButtonsState();
             LibraryCollections.View.MoveCurrentToPosition(-1);
+            UpdateButtonsState();
             IoC.Get<IEventAggregator>().PublishOnUIThread(Messages.ShowAllDownloadedBooks);
 
         }

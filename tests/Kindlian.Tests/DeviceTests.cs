@@ -3,6 +3,8 @@ using System.IO;
 using System.Linq;
 using System.Security.Cryptography;
 using System.Text;
+using System.Threading.Tasks;
+using Caliburn.Micro;
 using Kindlian.Domain;
 using Kindlian.Helpers;
 using Kindlian.Services;
@@ -122,6 +124,12 @@ namespace Kindlian.Tests
         }
 
         [Fact]
+        public void TheOpenDialogShowsEveryBookExtension()
+        {
+            Assert.Equal(IOHelper.KindlleFileExtensions.Select(e => "*" + e), IOHelper.KindleFileFilter.Split('|')[1].Split(';'));
+        }
+
+        [Fact]
         [Trait("Category", "Database")]
         public void ADeviceCannotBeRenamedToANameAnotherDeviceHolds()
         {
@@ -167,6 +175,36 @@ namespace Kindlian.Tests
                 Assert.Equal(new[] { "Fiction", "Poetry" }, collections.Select(c => c.Name));
                 Assert.Equal(new[] { "a.mobi" }, collections[0].Books.Select(x => Path.GetFileName(x.FilePath)));
                 Assert.Equal(new[] { "b.mobi" }, collections[1].Books.Select(x => Path.GetFileName(x.FilePath)));
+            }
+        }
+
+        [Fact]
+        [Trait("Category", "Database")]
+        public async Task SynchronizeImportsTheFilesAndTheCollectionsOnlyWhereTheReaderCanSyncThem()
+        {
+            using (var library = new TestLibrary())
+            {
+                // The device service starts with the program, before the reader is plugged in.
+                IoC.Get<IDeviceService>();
+                var device = library.NewDevice("B0D4000000000020");
+                File.WriteAllText(Path.Combine(device.BooksPath, "a.mobi"), "book");
+                CollectionsFile(device, "{\"Fiction@en-US\": {\"books\": [\"" + KindleHash("/mnt/us/documents/a.mobi") + "\"]}}");
+                var vm = new DeviceViewModel(device) { IsSyncCollections = true, IsCanSyncCollections = false };
+
+                async Task Synchronize()
+                {
+                    vm.Synchronize();
+                    for (var i = 0; vm.IsBusy && i < 1200; i++)
+                        await Task.Delay(50);
+                }
+
+                await Synchronize();
+                Assert.Equal("a.mobi", Path.GetFileName(device.Books.Single().FilePath));
+                Assert.Empty(library.Repository.GetLibraryCollections());
+
+                vm.IsCanSyncCollections = true;
+                await Synchronize();
+                Assert.Equal(device.Books, library.Repository.GetLibraryCollections().Single(c => c.Name == "Fiction").Books);
             }
         }
 

@@ -46,6 +46,7 @@ namespace Kindlian.Tests
             container.Singleton<IEntityController, EntityController>();
             container.Singleton<IKindlianRepository, KindlianRepository>();
             container.Singleton<IScanService, ScanService>();
+            container.Singleton<IDeviceService, DeviceService>();
             container.Singleton<IApplicationInfo, ApplicationInfo>();
             IoC.GetInstance = container.GetInstance;
             IoC.GetAllInstances = container.GetAllInstances;

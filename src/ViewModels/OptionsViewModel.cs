@@ -130,7 +130,7 @@ namespace Kindlian.ViewModels
 
     private static void ApplyAccent(Swatch swatch)
     {
-      new PaletteHelper().ReplacePrimaryColor(swatch);
+      new PaletteHelper().ReplaceAccentColor(swatch);
     }
 
     /// <summary>

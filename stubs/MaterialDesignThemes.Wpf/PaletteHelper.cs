@@ -1,5 +1,5 @@
 // Stand-in for MaterialDesignThemes.Wpf (not served here): PaletteHelper (2.x shape), writing the theme's
-// light/dark and primary colour brushes into the application's resources.
+// light/dark, primary and accent colour brushes into the application's resources.
 using System.Linq;
 using System.Windows;
 using System.Windows.Media;
@@ -33,6 +33,19 @@ namespace MaterialDesignThemes.Wpf
             SetHue("PrimaryHueLight", hues.FirstOrDefault(h => h.Name.EndsWith("300")) ?? hues.First());
             SetHue("PrimaryHueMid", swatch.ExemplarHue);
             SetHue("PrimaryHueDark", hues.FirstOrDefault(h => h.Name.EndsWith("700")) ?? hues.Last());
+        }
+
+        /// <summary>
+        /// Puts the swatch's accent hue (A200) and its text colour under the SecondaryAccent*Brush keys. A null
+        /// swatch, or one without accent hues, changes nothing.
+        /// </summary>
+        public void ReplaceAccentColor(Swatch swatch)
+        {
+            var hue = swatch?.AccentExemplarHue;
+            if (hue != null)
+            {
+                SetHue("SecondaryAccent", hue);
+            }
         }
 
         private static void SetHue(string key, Hue hue)

@@ -12,7 +12,6 @@ using System.Collections.ObjectModel;
 using System.Data.Entity;
 using System.IO;
 using System.Linq;
-using System.Runtime.CompilerServices;
 using System.Threading.Tasks;
 using BookCollection = Kindlian.Domain.Collection;
 
@@ -34,7 +33,6 @@ namespace Kindlian.Data
 
 		#endregion
 
-		[MethodImpl(MethodImplOptions.NoInlining)]
 		public KindlianRepository()
 		{
 			// Reader numbering starts at 1 and is never reset.
@@ -43,7 +41,6 @@ namespace Kindlian.Data
 
 		#region Load
 
-		[MethodImpl(MethodImplOptions.NoInlining)]
 		public void Load()
 		{
 			var entityController = IoC.Get<IEntityController>();
@@ -66,7 +63,6 @@ namespace Kindlian.Data
 			kindlianContext.Configuration.AutoDetectChangesEnabled = true;
 		}
 
-		[MethodImpl(MethodImplOptions.NoInlining)]
 		private void AddEReaders()
 		{
 			AddEReader(Prefixes.T1, Names.Kindle_T1, Years.Y2007, ImageNames.Kindle_T1);
@@ -196,7 +192,6 @@ namespace Kindlian.Data
 
 		#region Сериен номер на се-ридър
 
-		[MethodImpl(MethodImplOptions.NoInlining)]
 		private void AddEReader(string prefix, string name, string year, string imageName, bool isSync=false)
 		{
 			// This queries the database, not the Local view, so readers added earlier in the same
@@ -232,7 +227,6 @@ namespace Kindlian.Data
 			number++;
 		}
 
-		[MethodImpl(MethodImplOptions.NoInlining)]
 		public EReader GetEReaderByPrefix(string serial)
 		{
 			// The longest matching prefix wins, compared without case, so with prefixes "AB" and
@@ -247,7 +241,6 @@ namespace Kindlian.Data
 		
 		public Collection<Device> Devices
 		{
-			[MethodImpl(MethodImplOptions.NoInlining)]
 			get
 			{
 				if (devices == null && kindlianContext != null)
@@ -263,7 +256,6 @@ namespace Kindlian.Data
 
 		public Collection<EReader> EReaders
 		{
-			[MethodImpl(MethodImplOptions.NoInlining)]
 			get
 			{
 				if (eReaders == null && kindlianContext != null)
@@ -276,7 +268,6 @@ namespace Kindlian.Data
 
 		public ObservableCollection<Book> Books
 		{
-			[MethodImpl(MethodImplOptions.NoInlining)]
 			get
 			{
 				if (books == null && kindlianContext != null)
@@ -289,7 +280,6 @@ namespace Kindlian.Data
 
 		public Collection<BookCollection> Collections
 		{
-			[MethodImpl(MethodImplOptions.NoInlining)]
 			get
 			{
 				if (collections == null && kindlianContext != null)
@@ -300,7 +290,6 @@ namespace Kindlian.Data
 			}
 		}
 
-		[MethodImpl(MethodImplOptions.NoInlining)]
 		public IEnumerable<BookCollection> GetLibraryCollections()
 		{
 			// Library collections are those with no Device. Device collections are reached through
@@ -308,13 +297,11 @@ namespace Kindlian.Data
 			return Collections.Where(c => c.Device == null);
 		}
 
-		[MethodImpl(MethodImplOptions.NoInlining)]
 		public IEnumerable<Book> GetLibraryBooks()
 		{
 			return Books;
 		}
 
-		[MethodImpl(MethodImplOptions.NoInlining)]
 		public IEnumerable<Device> GetDevices()
 		{
 			return Devices;
@@ -324,7 +311,6 @@ namespace Kindlian.Data
 
 		#region Add, Remove
 
-		[MethodImpl(MethodImplOptions.NoInlining)]
 		public void AddBook(Book book)
 		{
 			if (!Books.Contains(book))
@@ -333,7 +319,6 @@ namespace Kindlian.Data
 			}
 		}
 
-		[MethodImpl(MethodImplOptions.NoInlining)]
 		public void AddBookToCollection(BookCollection collection, Book book, bool isMove = false)
 		{
 			if (isMove)
@@ -354,7 +339,6 @@ namespace Kindlian.Data
 			}
 		}
 
-		[MethodImpl(MethodImplOptions.NoInlining)]
 		public void AddBooksToCollection(BookCollection collection, IEnumerable<Book> books, bool isMove = false)
 		{
 			foreach (var book in books)
@@ -363,7 +347,6 @@ namespace Kindlian.Data
 			}
 		}
 
-		[MethodImpl(MethodImplOptions.NoInlining)]
 		public void RemoveBook(Book book)
 		{
 			if (Books.Contains(book))
@@ -372,7 +355,6 @@ namespace Kindlian.Data
 			}
 		}
 
-		[MethodImpl(MethodImplOptions.NoInlining)]
 		public Book GetBookByPath(string path)
 		{
 			// SingleOrDefault throws if two books share a path that differs only in case, so
@@ -380,7 +362,6 @@ namespace Kindlian.Data
 			return Books.SingleOrDefault(b => string.Compare(b.FilePath, path, StringComparison.InvariantCultureIgnoreCase) == 0);
 		}
 
-		[MethodImpl(MethodImplOptions.NoInlining)]
 		public BookCollection CreateAndAddCollectionByName(string name, Device device)
 		{
 			if (string.IsNullOrWhiteSpace(name))
@@ -403,7 +384,6 @@ namespace Kindlian.Data
 			return collection;
 		}
 
-		[MethodImpl(MethodImplOptions.NoInlining)]
 		public void AddCollection(BookCollection collection, Device device)
 		{
 			// A duplicate name is ignored without any error.
@@ -420,13 +400,11 @@ namespace Kindlian.Data
 			}
 		}
 
-		[MethodImpl(MethodImplOptions.NoInlining)]
 		public BookCollection CloneCollection(BookCollection collection)
 		{
 			return CloneCollection(collection, null);
 		}
 
-		[MethodImpl(MethodImplOptions.NoInlining)]
 		public BookCollection CloneCollection(BookCollection collection, Device device)
 		{
 			var clonedCollection = CreateAndAddCollectionByName(collection.Name, device);
@@ -447,7 +425,6 @@ namespace Kindlian.Data
 			return clonedCollection;
 		}
 
-		[MethodImpl(MethodImplOptions.NoInlining)]
 		public void RemoveCollection(BookCollection collection)
 		{
 			if (Collections.Contains(collection))
@@ -456,7 +433,6 @@ namespace Kindlian.Data
 			}
 		}
 
-		[MethodImpl(MethodImplOptions.NoInlining)]
 		public void RemoveBookFromCollection(Book book, BookCollection collection)
 		{
 			if (collection.Books.Contains(book))
@@ -465,7 +441,6 @@ namespace Kindlian.Data
 			}
 		}
 
-		[MethodImpl(MethodImplOptions.NoInlining)]
 		public BookCollection CheckUniqueCollectionName(Device device, string name)
 		{
 			if (device == null)
@@ -478,7 +453,6 @@ namespace Kindlian.Data
 			}
 		}
 
-		[MethodImpl(MethodImplOptions.NoInlining)]
 		public Book CheckFileInLibrary(string file)
 		{
 			// The path is normalised to its full form first, so relative input matches stored full
@@ -487,7 +461,6 @@ namespace Kindlian.Data
 			return Books.SingleOrDefault(b => string.Compare(b.FilePath, qfile.FullName, StringComparison.InvariantCultureIgnoreCase) == 0);
 		}
 
-		[MethodImpl(MethodImplOptions.NoInlining)]
 		public Book CheckFileNameInLibrary(SchwabenCode.QuickIO.QuickIOFileInfo qfile)
 		{
 			// This matches on the file name alone, so the first book with that name in any folder
@@ -495,13 +468,11 @@ namespace Kindlian.Data
 			return Books.FirstOrDefault(b => string.Compare(Path.GetFileName(b.FilePath), qfile.Name, StringComparison.InvariantCultureIgnoreCase) == 0);
 		}
 
-		[MethodImpl(MethodImplOptions.NoInlining)]
 		public Book CheckFilePathInLibrary(string filepath)
 		{
 			return Books.FirstOrDefault(b => string.Compare(b.FilePath, filepath, StringComparison.InvariantCultureIgnoreCase) == 0);
 		}
 
-		[MethodImpl(MethodImplOptions.NoInlining)]
 		public Device GetDeviceBySerial(string serial)
 		{
 			// The comparison is exact and case-sensitive, and it throws if two devices share a
@@ -509,14 +480,12 @@ namespace Kindlian.Data
 			return Devices.SingleOrDefault(d => d.Serial.Equals(serial));
 		}
 
-		[MethodImpl(MethodImplOptions.NoInlining)]
 		public IEnumerable<Device> GetDeviceByLetter(string letter)
 		{
 			// Several stored devices can share a drive letter, so this returns all of them.
 			return Devices.Where(d => d.Letter.Equals(letter));
 		}
 
-		[MethodImpl(MethodImplOptions.NoInlining)]
 		public Book FindBookOnDeviceByPath(Device device, SchwabenCode.QuickIO.QuickIOFileInfo file)
 		{
 			// The path is stored relative to the device's Letter: "E:\documents\a.mobi" on "E:"
@@ -527,7 +496,6 @@ namespace Kindlian.Data
 			return deviceBook?.Book;
 		}
 
-		[MethodImpl(MethodImplOptions.NoInlining)]
 		public void AddDevice(Device device)
 		{
 			if (!Devices.Contains(device))
@@ -536,7 +504,6 @@ namespace Kindlian.Data
 			}
 		}
 
-		[MethodImpl(MethodImplOptions.NoInlining)]
 		public void DeleteDevice(Device device)
 		{
 			if (Devices.Contains(device))
@@ -545,7 +512,6 @@ namespace Kindlian.Data
 			}
 		}
 
-		[MethodImpl(MethodImplOptions.NoInlining)]
 		public Tuple<bool, string> CheckDeviceBookFileExists(Device device, Book book)
 		{
 			// The result is (false, "") when the book has no record on the device or the file is
@@ -571,7 +537,6 @@ namespace Kindlian.Data
 
 		#region AddBookToDevice
 
-		[MethodImpl(MethodImplOptions.NoInlining)]
 		public void AddBookToDevice(Device device, BookCollection collection, Book book, string sourcePath, bool isMove = false)
 		{
 			// A null book or empty source path is ignored without any error.
@@ -626,7 +591,6 @@ namespace Kindlian.Data
 		/// The file's path below the device's Letter (its drive root on Windows), without a
 		/// leading separator.
 		/// </summary>
-		[MethodImpl(MethodImplOptions.NoInlining)]
 		private static string GetDeviceRelativePath(Device device, SchwabenCode.QuickIO.QuickIOFileInfo file)
 		{
 			var root = device.Letter.TrimEnd('\\', '/');
@@ -636,7 +600,6 @@ namespace Kindlian.Data
 
 		#region RemoveBookFromDevice
 
-		[MethodImpl(MethodImplOptions.NoInlining)]
 		public void RemoveBookFromDevice(Book book, Device device)
 		{
 			var deviceBook = device.DeviceBooks.SingleOrDefault(db => db.Book.Equals(book) && db.Device.Equals(device));
@@ -653,7 +616,6 @@ namespace Kindlian.Data
 
 		#region Save
 
-		[MethodImpl(MethodImplOptions.NoInlining)]
 		public void Save()
 		{
 			var entityController = IoC.Get<IEntityController>();
@@ -667,7 +629,6 @@ namespace Kindlian.Data
 		#endregion
 		#region IDisposable
 
-		[MethodImpl(MethodImplOptions.NoInlining)]
 		protected virtual void Dispose(Boolean disposing)
 		{
 			if (!disposed)
@@ -683,7 +644,6 @@ namespace Kindlian.Data
 
 		#endregion
 		
-		[MethodImpl(MethodImplOptions.NoInlining)]
 		public void Dispose()
 		{
 			Dispose(true);

@@ -3,14 +3,12 @@ using System.Collections.Generic;
 using System.ComponentModel.DataAnnotations;
 using System.ComponentModel.DataAnnotations.Schema;
 using System.Linq;
-using System.Runtime.CompilerServices;
 
 namespace Kindlian.Domain
 {
     [Table("Books")]
     public class Book
     {
-        [MethodImpl(MethodImplOptions.NoInlining)]
         public Book()
         {
             // The key is generated here, so a new Book has an Id before it is saved. DateAdd is
@@ -23,73 +21,39 @@ namespace Kindlian.Domain
             DeviceBooks = new System.Collections.ObjectModel.ObservableCollection<DeviceBook>();
         }
         [Key]
-        public Guid Id { [MethodImpl(MethodImplOptions.NoInlining)]
-            get; [MethodImpl(MethodImplOptions.NoInlining)]
-            set; }
+        public Guid Id { get; set; }
 
-        public string Title { [MethodImpl(MethodImplOptions.NoInlining)]
-            get; [MethodImpl(MethodImplOptions.NoInlining)]
-            set; }
-        public string Author { [MethodImpl(MethodImplOptions.NoInlining)]
-            get; [MethodImpl(MethodImplOptions.NoInlining)]
-            set; }
-        public string FilePath { [MethodImpl(MethodImplOptions.NoInlining)]
-            get; [MethodImpl(MethodImplOptions.NoInlining)]
-            set; }
-        public string CoverPath { [MethodImpl(MethodImplOptions.NoInlining)]
-            get; [MethodImpl(MethodImplOptions.NoInlining)]
-            set; }
-        public DateTime DateAdd { [MethodImpl(MethodImplOptions.NoInlining)]
-            get; [MethodImpl(MethodImplOptions.NoInlining)]
-            set; }
-        public string Description { [MethodImpl(MethodImplOptions.NoInlining)]
-            get; [MethodImpl(MethodImplOptions.NoInlining)]
-            set; }
-        public int Rating { [MethodImpl(MethodImplOptions.NoInlining)]
-            get; [MethodImpl(MethodImplOptions.NoInlining)]
-            set; }
-        public bool IsDRM { [MethodImpl(MethodImplOptions.NoInlining)]
-            get; [MethodImpl(MethodImplOptions.NoInlining)]
-            set; }
-        public string Series { [MethodImpl(MethodImplOptions.NoInlining)]
-            get; [MethodImpl(MethodImplOptions.NoInlining)]
-            set; }
-        public int SeriesNumber { [MethodImpl(MethodImplOptions.NoInlining)]
-            get; [MethodImpl(MethodImplOptions.NoInlining)]
-            set; }
-        public bool IsDownloaded { [MethodImpl(MethodImplOptions.NoInlining)]
-            get; [MethodImpl(MethodImplOptions.NoInlining)]
-            set; }
-        public string SizeRaw { [MethodImpl(MethodImplOptions.NoInlining)]
-            get; [MethodImpl(MethodImplOptions.NoInlining)]
-            set; }
+        public string Title { get; set; }
+        public string Author { get; set; }
+        public string FilePath { get; set; }
+        public string CoverPath { get; set; }
+        public DateTime DateAdd { get; set; }
+        public string Description { get; set; }
+        public int Rating { get; set; }
+        public bool IsDRM { get; set; }
+        public string Series { get; set; }
+        public int SeriesNumber { get; set; }
+        public bool IsDownloaded { get; set; }
+        public string SizeRaw { get; set; }
         [NotMapped]
         public ulong Size
         {
-            [MethodImpl(MethodImplOptions.NoInlining)]
             get { return ulong.Parse(SizeRaw); }
-            [MethodImpl(MethodImplOptions.NoInlining)]
             set { SizeRaw = value.ToString(); }
         }
 
-        public virtual ICollection<Collection> Collections { [MethodImpl(MethodImplOptions.NoInlining)]
-            get; [MethodImpl(MethodImplOptions.NoInlining)]
-            set; }
-        public virtual ICollection<DeviceBook> DeviceBooks { [MethodImpl(MethodImplOptions.NoInlining)]
-            get; [MethodImpl(MethodImplOptions.NoInlining)]
-            set; }
+        public virtual ICollection<Collection> Collections { get; set; }
+        public virtual ICollection<DeviceBook> DeviceBooks { get; set; }
 
         [NotMapped]
         public IEnumerable<Device> Devices
         {
-            [MethodImpl(MethodImplOptions.NoInlining)]
             get { return DeviceBooks.Where(d => d.Book.Equals(this)).Select(b => b.Device); }
         }
 
         [NotMapped]
         public string Type
         {
-            [MethodImpl(MethodImplOptions.NoInlining)]
             get
             {
                 // For "C:\b\x.azw3" this gives "AZW3". A null FilePath gives null, and a path

@@ -13,7 +13,6 @@ namespace Kindlian.Helpers
 {
     public static class IOHelper
     {
-        [MethodImpl(MethodImplOptions.NoInlining)]
         public static string[] OpenFileDialog()
         {
             var oDialog = new OpenFileDialog()
@@ -62,7 +61,6 @@ namespace Kindlian.Helpers
             ImageFilter =
                 "Картинки (*.bmp, *.gif, *.jpg, *.png, *.tif)|*.bmp;*.gif;*.ico;*.jpg;*.jpeg;*.png;*.tif;*.tiff|Все файлы|*.*";
 
-        [MethodImpl(MethodImplOptions.NoInlining)]
         public static List<string> GetFilesFromDropData(this object args)
         {
             if (args == null)
@@ -98,7 +96,6 @@ namespace Kindlian.Helpers
             // IDataObject or carries no file drop, so callers must handle both.
             return null;
         }
-        [MethodImpl(MethodImplOptions.NoInlining)]
         public static List<QuickIOFileInfo> GetKindleFiles(QuickIODirectoryInfo dir)
         {
             List<QuickIOFileInfo> files = new List<QuickIOFileInfo>();
@@ -121,7 +118,6 @@ namespace Kindlian.Helpers
             }
             return files;
         }
-        [MethodImpl(MethodImplOptions.NoInlining)]
         private static void CheckDirName(QuickIOPathInfo path, ref bool flag)
         {
             // Recursion stops at the root, whose Parent is null.
@@ -135,7 +131,6 @@ namespace Kindlian.Helpers
             }
             CheckDirName(path.Parent, ref flag);
         }
-        [MethodImpl(MethodImplOptions.NoInlining)]
         public static byte[] GetImageFromResources(string path)
         {
             try
@@ -167,7 +162,6 @@ namespace Kindlian.Helpers
 
         public static string KindlianDirectory
         {
-            [MethodImpl(MethodImplOptions.NoInlining)]
             get
             {
                 string path = Path.Combine(
@@ -182,7 +176,6 @@ namespace Kindlian.Helpers
 
         public static string KindlianImageDirectory
         {
-            [MethodImpl(MethodImplOptions.NoInlining)]
             get
             {
                 // Settings.Default.LibraryPath must be set. The folder is created on any access
@@ -199,7 +192,6 @@ namespace Kindlian.Helpers
 
         public static string KindlianBookDirectory
         {
-            [MethodImpl(MethodImplOptions.NoInlining)]
             get
             {
                 string path = Path.Combine(Settings.Default.LibraryPath, "LibraryBooks");

@@ -190,7 +190,7 @@ namespace Kindlian.Services
             // The message is sent through the WPF dispatcher so that subscribers run on the UI
             // thread. One message carrying the target path is sent for each finished file.
             Application.Current.Dispatcher.BeginInvoke(new Action(() =>
-                Caliburn.Micro.EventAggregatorExtensions.PublishOnUIThread(IoC.Get<IEventAggregator>(), new ScanMessage(Messages.Scan, e.JobEventArgs.TargetPath))));
+                IoC.Get<IEventAggregator>().PublishOnUIThread(new ScanMessage(Messages.Scan, e.JobEventArgs.TargetPath))));
         }
 
         private static void OnFileCopyProgress(object sender, QuickIOTransferFileCopyProgressEventArgs e)

@@ -122,7 +122,7 @@ namespace Kindlian.ViewModels
         /// </summary>
         private double CalculatePercents(UInt64 value, UInt64 total)
         {
-            double res = Math.Round((100.0 * (double)(value)) / (double)(total));
+            double res = Math.Round(100.0 * value / total);
             
             if ((res == 0) && (value > 0))
                 return 1.0d;

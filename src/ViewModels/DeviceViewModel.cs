@@ -286,7 +286,7 @@ namespace Kindlian.ViewModels
       IsBusy = true;
 
       // The refresh is published only after the background drop work returns.
-      await Task.Factory.StartNew((() => DropAsync(dropInfo)));
+      await Task.Factory.StartNew(() => DropAsync(dropInfo));
       IoC.Get<IEventAggregator>().PublishOnUIThread(Messages.RefreshBooksView);
 
       IsBusy = false;
@@ -294,8 +294,6 @@ namespace Kindlian.ViewModels
 
     public void DropAsync(IDropInfo dropInfo)
     {
-      var targetCollection = dropInfo.TargetItem;
-
       var isShiftKey = dropInfo.KeyStates == DragDropKeyStates.ShiftKey;
       Collection collection = null;
 

@@ -200,8 +200,7 @@ namespace Kindlian.ViewModels
                 // A dropped collection is cloned whatever the target is, so the target item is
                 // ignored here.
                 case CollectionViewModel collectionViewModel:                    
-                    var copyCollection = collectionViewModel;
-                    KindlianRepository.CloneCollection(copyCollection.Collection);
+                    KindlianRepository.CloneCollection(collectionViewModel.Collection);
                     KindlianRepository.Save();
                     break;
                 case BookViewModel bookViewModel:

@@ -43,7 +43,7 @@ namespace Kindlian.ViewModels
 
         private DeviceViewModel selectedDevice;
 
-        private BooksInfoViewModel _bookInfoViewModel;
+        private BooksInfoViewModel _booksInfoViewModel;
 
         #endregion Members
 
@@ -98,8 +98,8 @@ namespace Kindlian.ViewModels
 
         public BooksInfoViewModel BooksInfoViewModel
         {
-            get => _bookInfoViewModel;
-            set => _bookInfoViewModel = value;
+            get => _booksInfoViewModel;
+            set => _booksInfoViewModel = value;
         }
 
         private void SelectedBookViewModels_CollectionChanged(object sender, System.Collections.Specialized.NotifyCollectionChangedEventArgs e)

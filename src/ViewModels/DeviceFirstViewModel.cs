@@ -205,7 +205,7 @@ namespace Kindlian.ViewModels
             
             Title = string.Format(Strings.Strings.ScaningDeviceddd, Device.Name);
             ViewContext = "Progress";
-            QuickIOTransferFileCopyService scanService = null;
+            QuickIOTransferFileCopyService fileCopyService = null;
             Exception ex = null;
             QuickIODirectoryInfo source = null;
             try
@@ -218,7 +218,7 @@ namespace Kindlian.ViewModels
                 source = new QuickIODirectoryInfo(new DirectoryInfo(Device.BooksPath));
                 var targetPath = IOHelper.KindlianBookDirectory;
                 var knownFiles = IOHelper.GetKindleFiles(source);
-                scanService = new QuickIOTransferFileCopyService(knownFiles, targetPath, 1, 3, true);
+                fileCopyService = new QuickIOTransferFileCopyService(knownFiles, targetPath, 1, 3, true);
                 Files = knownFiles.ToList();
                 TotalProgress = Files.Count;
             }
@@ -236,14 +236,14 @@ namespace Kindlian.ViewModels
 
             // Handlers are attached before Start so the first file's progress and completion are
             // not missed.
-            scanService.Observer.FileCopyProgress += OnFileCopyProgress;
-            scanService.Observer.FileCopyFinished += Observer_FileCopyFinished;
-            scanService.Observer.FileCopyError += ObserverOnFileCopyError;
+            fileCopyService.Observer.FileCopyProgress += OnFileCopyProgress;
+            fileCopyService.Observer.FileCopyFinished += Observer_FileCopyFinished;
+            fileCopyService.Observer.FileCopyError += ObserverOnFileCopyError;
             // The copy service is started only when there is at least one known file. Sizes,
             // collections and the save still run when the list is empty.
             if (Files.Any())
             {
-                scanService.Start();
+                fileCopyService.Start();
             }
             DeviceService.CountFileSizes(Device, source);
             if(IsCanSyncCollections && IsSyncCollections)

@@ -113,7 +113,7 @@ namespace Kindlian.ViewModels
     public DelegateCommand EditCommand => editCommand ??
      (editCommand = new DelegateCommand(EditMethod, CanEdit));
 
-    #region Uі
+    #region UI
 
     public int AllBooksCount => Device.Books.Count();
     /// <summary>

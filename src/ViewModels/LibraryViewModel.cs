@@ -189,7 +189,7 @@ namespace Kindlian.ViewModels
 
         public void DropAsync(IDropInfo dropInfo)
         {
-            CollectionViewModel targetAlbumViewModel = dropInfo.TargetItem as CollectionViewModel;
+            CollectionViewModel targetCollectionViewModel = dropInfo.TargetItem as CollectionViewModel;
             // At drop time the left button is no longer reported, so Shift alone marks a move,
             // matching the Shift plus left-button check in DragOver.
             bool moveItems = dropInfo.KeyStates == DragDropKeyStates.ShiftKey;
@@ -204,9 +204,9 @@ namespace Kindlian.ViewModels
                     KindlianRepository.Save();
                     break;
                 case BookViewModel bookViewModel:
-                    if (targetAlbumViewModel != null)
+                    if (targetCollectionViewModel != null)
                     {                       
-                        KindlianRepository.AddBookToCollection(targetAlbumViewModel.Collection, bookViewModel.Book, moveItems);
+                        KindlianRepository.AddBookToCollection(targetCollectionViewModel.Collection, bookViewModel.Book, moveItems);
                         KindlianRepository.Save();
                     }
                     break;
@@ -214,16 +214,16 @@ namespace Kindlian.ViewModels
                 // A multi-selection arrives as a list, and every element is expected to be a
                 // BookViewModel.
                 case IList<object> bookViewModels:
-                    if (targetAlbumViewModel != null)
+                    if (targetCollectionViewModel != null)
                     {
-                        KindlianRepository.AddBooksToCollection(targetAlbumViewModel.Collection, bookViewModels.Cast<BookViewModel>().Select(b=>b.Book), moveItems);
+                        KindlianRepository.AddBooksToCollection(targetCollectionViewModel.Collection, bookViewModels.Cast<BookViewModel>().Select(b=>b.Book), moveItems);
                         KindlianRepository.Save();
                     }
                     break;
                 case BookInfoViewModel bookInfoViewModel:
-                    if (targetAlbumViewModel != null)
+                    if (targetCollectionViewModel != null)
                     {                        
-                        KindlianRepository.AddBookToCollection(targetAlbumViewModel.Collection, bookInfoViewModel.Book.Book, moveItems);
+                        KindlianRepository.AddBookToCollection(targetCollectionViewModel.Collection, bookInfoViewModel.Book.Book, moveItems);
                         KindlianRepository.Save();
                     }
                     break;
@@ -237,7 +237,7 @@ namespace Kindlian.ViewModels
                     }
                     //Adding new Book
                     if (files != null)
-                        IoC.Get<IEventAggregator>().PublishOnUIThread(new FilesMessage(Messages.AddBooksCollection, files, targetAlbumViewModel?.Collection));
+                        IoC.Get<IEventAggregator>().PublishOnUIThread(new FilesMessage(Messages.AddBooksCollection, files, targetCollectionViewModel?.Collection));
                     break;
 
             }
